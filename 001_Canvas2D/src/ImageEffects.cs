@@ -79,6 +79,12 @@ namespace Canvas2D
 
 
 
+        /// <summary>
+        /// イメージだけを変換するか
+        /// </summary>
+        [NonSerialized]
+        protected bool _transformImageOnly;
+
 
 
         /// <summary>
@@ -140,6 +146,14 @@ namespace Canvas2D
         }
 
 
+        /// <summary>
+        /// 画像効果の基準をキャンバスのイメージに戻す
+        /// </summary>
+        public void Clear()
+        {
+            UpdateTargetImage();
+        }
+
 
 
         /// <summary>
@@ -189,6 +203,15 @@ namespace Canvas2D
         }
 
 
+        /// <summary>
+        /// Set by Canvas.Open when only the original image was saved; not saved itself
+        /// </summary>
+        public bool TransformImageOnly
+        {
+            get => _transformImageOnly;
+            set { _transformImageOnly = value; }
+        }
+
 
 
         /// <summary>
@@ -209,6 +232,8 @@ namespace Canvas2D
                     Image orgImage = (Image)_canvas.Image.Clone();
 
                     // 描画に備えてイメージに画像効果を適用する
+                    // The effects start from the canvas image, not from their last result
+                    UpdateTargetImage();
                     _canvas.Image = RenderEffects(_canvas.Image);
 
                     // いろいろと設定を退避しておく
@@ -274,6 +299,14 @@ namespace Canvas2D
             return pos;
         }
 
+
+        /// <summary>
+        /// 再描画する
+        /// </summary>
+        public void Redraw()
+        {
+            _canvas.Refresh();
+        }
 
 
 

@@ -181,7 +181,7 @@ namespace Canvas2D.Effect {
             }
 
             using (RawBitmap rawBmp = RawBitmap.FromImage(withShadow)) {
-                byte* ptr = rawBmp.Scan0;
+                byte* ptr = rawBmp.Pixels;
 
                 for (int i = 0; i < rawBmp.Height; i++) {
                     for (int j = 0; j < rawBmp.Width; j++) {
@@ -200,7 +200,7 @@ namespace Canvas2D.Effect {
             }
 
             // The blur pass gets twice the blur value.
-            withShadow = GaussianBlur.Apply(withShadow, 2 * blur, destRect);
+            withShadow = Canvas.GaussianBlur(withShadow, 2 * blur, destRect);
 
             using (Graphics g = Graphics.FromImage(withShadow)) {
                 // The original is drawn last, unscaled, so it sits on top of its shadow.

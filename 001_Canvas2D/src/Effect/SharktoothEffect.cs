@@ -21,7 +21,7 @@ namespace Canvas2D.Effect {
 				var bmpRect = bmp.GetRect();
 				Graphics g = Graphics.FromImage(bmp);
 				try {
-					var region = Utility.GetRegion(Rectangle.Empty);
+					var region = Utilities.GetRegion(Rectangle.Empty);
 					// Tooth counts are rounded and the step is stretched so whole teeth span each
 					// side. Width 100 with size 12 gives 100/24 ≈ 4.17, so 4 teeth and a half-step
 					// of 100/4/2 = 12.5.
