@@ -287,7 +287,7 @@ namespace Canvas2D
                             {
                                 Int32 pos1 = Calc.Limit(j, 0, w);
 
-                                byte* ptBuff = sourceBitmap.GetPoint(pos1, i);
+                                byte* ptBuff = GetBlurPoint(sourceBitmap, copy, rect, pos1, i);
                                 totalR = totalR + *(ptBuff);
                                 totalG = totalG + *(ptBuff + 1);
                                 totalB = totalB + *(ptBuff + 2);
@@ -309,8 +309,8 @@ namespace Canvas2D
                                 Int32 pos1 = Calc.Limit(start, 0, w);
                                 Int32 pos2 = Calc.Limit(end, 0, w);
 
-                                byte* ptBuff1 = sourceBitmap.GetPoint(pos1, i);
-                                byte* ptBuff2 = sourceBitmap.GetPoint(pos2, i);
+                                byte* ptBuff1 = GetBlurPoint(sourceBitmap, copy, rect, pos1, i);
+                                byte* ptBuff2 = GetBlurPoint(sourceBitmap, copy, rect, pos2, i);
                                 totalR = totalR + *(ptBuff2) - *(ptBuff1);
                                 totalG = totalG + *(ptBuff2 + 1) - *(ptBuff1 + 1);
                                 totalB = totalB + *(ptBuff2 + 2) - *(ptBuff1 + 2);
@@ -393,7 +393,7 @@ namespace Canvas2D
         /// </summary>
         public VObject AddObject(PointF loc, bool keepOrgSize)
         {
-            VObject vObject = CreateObject();
+            VObject vObject = GetActiveNewObj();
             return AddObject(vObject, loc, keepOrgSize);
         }
 
@@ -412,22 +412,22 @@ namespace Canvas2D
             VObject vObject = null;
             if (obj != null)
             {
-                Rectangle bounds = obj.Bounds;
+                Rectangle bounds = obj.Bound;
                 if (!bounds.IsEmpty || !keepOrgSize)
                 {
                     vObject = (VObject)obj.Clone();
                     vObject.Id = ++_lastObjId;
                     if (keepOrgSize)
                     {
-                        vObject.MoveTo(loc);
+                        vObject.Location = loc;
                     }
                     else
                     {
                         vObject.CreateAt(loc);
                     }
-                    LinkedList<VObject> objs = ActiveObjs;
+                    LinkedList<VObject> objs = GetActiveObjs();
                     LinkedListNode<VObject> node = objs.AddLast(vObject);
-                    UpdateObjects(false);
+                    UpdateObjOrders(false);
                 }
             }
             return vObject;
@@ -590,9 +590,9 @@ namespace Canvas2D
                 LinkedListNode<VObject> next = node.Next;
                 _objs.Remove(node);
                 _objs.AddAfter(next, node);
-                UpdateObjects(false);
-                node.Value.Redraw();
-                OnObjOrderChanged(obj.Area);
+                UpdateObjOrders(false);
+                node.Value.Invalidate();
+                OnOrderObjChanged(new CanvasEventArgs(obj));
             }
         }
 
@@ -601,7 +601,7 @@ namespace Canvas2D
             // Walking front to back means an object moved forward never passes another selected
             // object still to be moved, so their relative order holds. Reverse() buffers a copy,
             // so reordering during the loop is allowed.
-            foreach (VObject obj in ActiveObjs.Reverse())
+            foreach (VObject obj in GetActiveObjs().Reverse())
             {
                 if (objs.Contains(obj))
                 {
@@ -617,9 +617,9 @@ namespace Canvas2D
             {
                 _objs.Remove(node);
                 _objs.AddLast(node);
-                UpdateObjects(false);
-                node.Value.Redraw();
-                OnObjOrderChanged(obj.Area);
+                UpdateObjOrders(false);
+                node.Value.Invalidate();
+                OnOrderObjChanged(new CanvasEventArgs(obj));
             }
         }
 
@@ -628,7 +628,7 @@ namespace Canvas2D
             // Iterates a copy because moving nodes while enumerating the live LinkedList would
             // throw. Each match is sent to the end in its original order, so the selection keeps
             // its stacking.
-            LinkedList<VObject> list = new LinkedList<VObject>(ActiveObjs);
+            LinkedList<VObject> list = new LinkedList<VObject>(GetActiveObjs());
             foreach (VObject obj in list)
             {
                 if (objs.Contains(obj))
@@ -640,7 +640,7 @@ namespace Canvas2D
 
         public void ClearSelected()
         {
-            ClearSelection(false);
+            ClearSelected(false);
         }
 
         /// <summary>
@@ -656,12 +656,12 @@ namespace Canvas2D
                 RefreshSelection(true);
                 foreach (VObject obj in _objs)
                 {
-                    if (obj.Visibility)
+                    if (obj.Visible)
                     {
                         _copiedObjs.Add((VObject)obj.Clone());
                     }
                 }
-                OnCopied(new ClipboardObjectEventArgs(_copiedObjs.ToArray()));
+                OnClipboardContentChanged(new CanvasEventArgs(_copiedObjs.ToArray()));
             }
         }
 
@@ -671,13 +671,13 @@ namespace Canvas2D
             {
                 // The selection is deleted before the event is raised.
                 DeleteSelected();
-                OnCut(GetCutArgs());
+                OnClipboardContentChanged(GetCutArgs());
             }
         }
 
         public void DeleteAllAreaObj()
         {
-            ClearSelection(true);
+            ClearSelected(true);
             foreach (VObject areaObj in _objAreas)
             {
                 // The selection is cleared before disposal so SelectedObj never refers to a
@@ -695,7 +695,7 @@ namespace Canvas2D
 
         public void DeleteAllObj()
         {
-            ClearSelection(true);
+            ClearSelected(true);
             foreach (VObject obj in _objs)
             {
                 if (SelectedObj == obj)
@@ -734,7 +734,7 @@ namespace Canvas2D
         public void DeleteObj(VObject obj)
         {
             UpdateMatchingObjects(obj);
-            if (ActiveObjs.Remove(obj))
+            if (GetActiveObjs().Remove(obj))
             {
                 obj.Canvas = null;
                 if (obj == _selObj)
@@ -743,9 +743,9 @@ namespace Canvas2D
                 }
                 if (_activeTool == Tools.SelectMultiArea)
                 {
-                    OnAreaSelected(new AreaSelectedEventArgs(null, null));
+                    OnSelectedRegionChanged(new CanvasEventArgs(GetSelObjects()));
                 }
-                UpdateObjects(false);
+                UpdateObjOrders(false);
                 _action = Actions.None;
                 ImageBox.Invalidate();
             }
@@ -762,7 +762,7 @@ namespace Canvas2D
             foreach (VObject obj in array)
             {
                 UpdateMatchingObjects(obj);
-                if (ActiveObjs.Remove(obj))
+                if (GetActiveObjs().Remove(obj))
                 {
                     obj.Canvas = null;
                     if (obj == _selObj)
@@ -776,9 +776,9 @@ namespace Canvas2D
             {
                 if (_activeTool == Tools.SelectMultiArea)
                 {
-                    OnAreaSelected(new AreaSelectedEventArgs(null, null));
+                    OnSelectedRegionChanged(new CanvasEventArgs(GetSelObjects()));
                 }
-                UpdateObjects(false);
+                UpdateObjOrders(false);
                 _action = Actions.None;
                 ImageBox.Invalidate();
             }
@@ -817,7 +817,7 @@ namespace Canvas2D
                 }
                 img = bitmap;
                 _imageEffect.Dispose();
-                _imageEffect.Set(img);
+                _imageEffect.UpdateTargetImage(img);
                 img = _imageEffect.RenderEffects(img);
                 _imageEffect.Clear();
                 ResizeCanvas(img.Size);
@@ -827,7 +827,7 @@ namespace Canvas2D
                 _orgCanvasSize = size2;
                 using (Graphics graphics2 = Graphics.FromImage(img))
                 {
-                    DrawObjects(graphics2, false);
+                    DrawMainDrawing(graphics2, false);
                 }
                 _orgCanvasSize = orgCanvasSize;
                 RefreshCanvas();
@@ -844,12 +844,12 @@ namespace Canvas2D
         {
             if (editBox.Visible)
             {
-                ((VCallout)_selObj).Message = editBox.Text;
+                ((VCallout)_selObj).Text = editBox.Text;
                 editBox.Hide();
                 _selObj.AdjustSize(true);
-                ImageBox.Invalidate(Rectangle.Round(_selObj.DrawBounds));
+                ImageBox.Invalidate(Rectangle.Round(_selObj.GetObjBoundRectF(false)));
                 ImageBox.Update();
-                OnObjEdited(_selObj.Area);
+                OnTextEditEnded(new CanvasEventArgs(_selObj));
             }
         }
 
@@ -861,7 +861,7 @@ namespace Canvas2D
             for (LinkedListNode<VObject> next2 = _objs.First; next2 != null; next2 = next)
             {
                 next = next2.Next;
-                FlattenSingleObj(next2.Value);
+                FlattenObj(next2.Value);
             }
         }
     }

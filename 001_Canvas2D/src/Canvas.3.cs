@@ -31,11 +31,11 @@ namespace Canvas2D
                 SelectedObj = null;
             }
 
-            DrawImageOntoImage(obj, ref _orgBackImage);
-            DrawImageOntoImage(obj, ref _backImage);
+            FlattenObj(obj, ref _orgBackImage);
+            FlattenObj(obj, ref _backImage);
             _imageEffect.Apply();
 
-            obj.SetCanvas(null);
+            obj.Canvas = null;
             _objs.Remove(obj);
 
             // Set drawmode back
@@ -73,7 +73,7 @@ namespace Canvas2D
 
             // Transform clip region
             var matrix = new Matrix();
-            var effectCorr = _imageEffect.GetCorrection();
+            var effectCorr = _imageEffect.GetOrgImagePos();
             matrix.Translate(-effectCorr.X, -effectCorr.Y);
             matrix.Scale(1 / _backImageSizePct.Width, 1 / _backImageSizePct.Height);
             matrix.Translate(-_backImagePos.X, -_backImagePos.Y);
@@ -87,7 +87,7 @@ namespace Canvas2D
         }
         public void GroupSelObjs()
         {
-            GroupObjs(this.GetSelObjects());
+            GroupObjs(SelObjs);
         }
         public void SelectAllObj()
         {
@@ -133,7 +133,7 @@ namespace Canvas2D
                 {
                     SelectedObj = AddImage(point);
                     var img = _selObj as VImage;
-                    img.SetImage(imagePath);
+                    img.LoadImage(imagePath);
                 }
                 catch
                 {
@@ -147,7 +147,7 @@ namespace Canvas2D
         {
             OnActionPerforming(null);
             ClearCanvas();
-            ClearUndoRedo();
+            DeleteAllObjBuffer();
             SelectedObj = null;
             _fileName = "";
             _action = Actions.None;
@@ -180,7 +180,7 @@ namespace Canvas2D
                 _backImagePos = (Point)formatter.Deserialize(file);
                 _backImageSizePct = (SizeF)formatter.Deserialize(file);
                 _imageEffect = (ImageEffects)formatter.Deserialize(file);
-                _imageEffect.SetCanvas(this);
+                _imageEffect.Canvas = this;
                 _imageEffect.Apply();
                 if (_isSaveOrgImageOnly)
                 {
@@ -192,7 +192,7 @@ namespace Canvas2D
                 ResizePictureBox(orgCanvasSize, ResizeType.Both, false);
 
                 _objs = (LinkedList<VObject>)formatter.Deserialize(file);
-                ClearUndoRedo();
+                DeleteAllObjBuffer();
                 _ixUndoRedoBuffer = (int)formatter.Deserialize(file);
                 _undoRedoBuffers = (List<UndoRedoBuffer>)formatter.Deserialize(file);
                 _objBuffers = (Dictionary<int, ObjBuffer>)formatter.Deserialize(file);
@@ -203,7 +203,7 @@ namespace Canvas2D
             // To make sure all the objects size are synchronized
             foreach (var obj in _objs)
             {
-                obj.SetCanvas(this);
+                obj.Canvas = this;
                 obj.Size = new SizeF(obj.Size.Width / _zoom, obj.Size.Height / _zoom);
                 obj.MaintainRatio = true;
                 obj.UpdateSize();
@@ -215,7 +215,7 @@ namespace Canvas2D
             foreach (var item in _objBuffers.Values)
                 foreach (var obj in item.Objs)
                 {
-                    obj.SetCanvas(this);
+                    obj.Canvas = this;
                     obj.Size = new SizeF(obj.Size.Width / _zoom, obj.Size.Height / _zoom);
                     obj.UpdateSize();
                 }
@@ -238,7 +238,7 @@ namespace Canvas2D
             }
 
             _orgBackImage?.Dispose();
-            OrgBackImage = new Bitmap(image);
+            Image = new Bitmap(image);
             _backImage?.Dispose();
             _backImage = new Bitmap(image);
             _backImagePos = Point.Empty;
@@ -259,7 +259,7 @@ namespace Canvas2D
 
             _gCanvas.DrawImage(_backImage, 0, 0);
 
-            AlignObjToCanvas();
+            AlignObjects();
             foreach (var item in _objs)
                 item.MaintainRatio = true;
 
@@ -275,11 +275,11 @@ namespace Canvas2D
                 {
                     ThrowIf_NotSaving();
                     CommitAction();
-                    ClearSelection(true);
+                    ClearSelected(true);
 
                     foreach (var item in _copiedObjs)
                     {
-                        item.MoveBy(new SizeF(20, 20));
+                        item.Move(new SizeF(20, 20));
                         VObject obj = (VObject)item.Clone();
                         obj.Id = ++_lastObjId;
                         obj.Selected = true;
@@ -305,7 +305,7 @@ namespace Canvas2D
                     foreach (int item in actBfr.ObjIds)
                     {
                         var objBfr = _objBuffers[item];
-                        var objBfrId = objBfr.Objs[++objBfr.IxActive].Id;
+                        var objBfrId = objBfr.Objs[++objBfr.IxActive].ParentId;
                         if (!(objIds.Contains(objBfrId)))
                             objIds.Add(objBfrId);
                     }
@@ -314,7 +314,7 @@ namespace Canvas2D
                     {
                         var objBfr = _objBuffers[objId];
                         var container = (VContainer)objBfr.Objs[objBfr.IxActive].Clone();
-                        var unGroupedObjs = GetContainerObjs(container);
+                        var unGroupedObjs = UngroupObj(container);
                     }
                 }
                 else
@@ -326,16 +326,16 @@ namespace Canvas2D
                         if (obj is VContainer && actBfr.Type == UndoRedoType.Group)
                         {
                             var container = (VContainer)obj;
-                            var cntObjs = container.ToArray();
+                            var cntObjs = container.GetObjs();
                             ExecuteReplaceSelObj(cntObjs, obj.ToList());
                             foreach (var item2 in cntObjs)
                             {
-                                RemoveObjs(item2.ToList());
+                                DeleteObj(item2);
                             }
                         }
                         else
                         {
-                            obj.Do(objBfr.Objs, objBfr.IxActive);
+                            obj.SetBufferIndex(objBfr.Objs, objBfr.IxActive);
                             ReplaceObj(obj);
                         }
                     }
@@ -369,7 +369,7 @@ namespace Canvas2D
                     return;
                 }
                 // Invalidate the modified object
-                ImageBox.Invalidate(Rectangle.Round(obj.GetBounds()));
+                ImageBox.Invalidate(Rectangle.Round(obj.GetObjBoundRectF(false)));
 
                 // Invalidate the areas of other objects that were clipped because
                 // of overlapping with this object
@@ -385,7 +385,7 @@ namespace Canvas2D
             if (_backImage != null)
                 _replacedBackImage = (Image)_backImage.Clone();
             _imageEffect = (ImageEffects)effect.Clone();
-            _imageEffect.SetCanvas(this);
+            _imageEffect.Canvas = this;
             _imageEffect.Apply();
             _imageEffect.Redraw();
         }
@@ -403,12 +403,12 @@ namespace Canvas2D
                 if (obj != null)
                 {
                     List<VObject> objs = new List<VObject>();
-                    int count = GetSelObjects().Length;
+                    int count = SelObjs.Length;
                     for (int i = 0; i < count; i++)
                     {
                         objs.Add(obj);
                     }
-                    ReplaceSelObjs(objs, commit);
+                    ReplaceSelObj(objs, commit);
                 }
             }
         }
@@ -435,7 +435,7 @@ namespace Canvas2D
             }
 
             if (_autoSizeObjs)
-                ResizeObjs(
+                AdjustAllObjs(
                     _backImageSizePct.Width / oldSizePct.Width,
                     _backImageSizePct.Height / oldSizePct.Height);
             else
@@ -500,7 +500,7 @@ namespace Canvas2D
 
             Refresh();
             if (alignObjects)
-                AlignObjToCanvas();
+                AlignObjects();
 
             ApplyImageEffect(true, false);
 
@@ -519,7 +519,7 @@ namespace Canvas2D
                 if (_replacedBackImage != null)
                 {
                     _imageEffect = (ImageEffects)_replacedEffect.Clone();
-                    _imageEffect.SetCanvas(this);
+                    _imageEffect.Canvas = this;
                     _imageEffect.Apply();
 
                     if (refresh)
@@ -541,7 +541,7 @@ namespace Canvas2D
             {
                 if (_replacedObjs.Count > 0)
                 {
-                    ReplaceSelObjs(_replacedObjs.ToArray(), true);
+                    ReplaceSelObj(new List<VObject>(_replacedObjs), true);
                 }
             }
         }
@@ -553,8 +553,8 @@ namespace Canvas2D
         {
             lock (_locker)
             {
-                _isSaving = true;
                 ThrowIf_NotSaving();
+                _isSaving = true;
                 CommitAction();
 
                 IFormatter formatter = new BinaryFormatter();
@@ -589,7 +589,7 @@ namespace Canvas2D
 
 
                 _isSaving = false;
-                OnSaved(EventArgs.Empty);
+                OnSaved(new CanvasEventArgs(GetObjects()));
             }
         }
         public void SaveToImage(ImageFormat imageFormat)
@@ -600,8 +600,8 @@ namespace Canvas2D
         {
             lock (_locker)
             {
-                _isSaving = true;
                 ThrowIf_NotSaving();
+                _isSaving = true;
                 CommitAction();
 
                 int width = (int)(ImageBox.Width / _zoom);
@@ -638,7 +638,7 @@ namespace Canvas2D
                 }
 
                 _isSaving = false;
-                OnSaved(EventArgs.Empty);
+                OnSaved(new CanvasEventArgs(GetObjects()));
             }
         }
         /// <summary>
@@ -687,9 +687,9 @@ namespace Canvas2D
                     var prevNode = node.Previous;
                     _objs.Remove(node);
                     _objs.AddBefore(prevNode, node);
-                    OnObjsChangedEnd(false);
-                    node.Value.ApplyNewObjPos();
-                    OnObjPosChanged(new ObjMovEventArgs(obj));
+                    UpdateObjOrders(false);
+                    node.Value.Invalidate();
+                    OnOrderObjChanged(new CanvasEventArgs(obj));
                 }
         }
         public void SendObjBackward(VObject[] objs)
@@ -713,9 +713,9 @@ namespace Canvas2D
                 {
                     _objs.Remove(node);
                     _objs.AddFirst(node);
-                    OnObjsChangedEnd(false);
-                    node.Value.ApplyNewObjPos();
-                    OnObjPosChanged(new ObjMovEventArgs(obj));
+                    UpdateObjOrders(false);
+                    node.Value.Invalidate();
+                    OnOrderObjChanged(new CanvasEventArgs(obj));
                 }
         }
         /// <summary>

@@ -3,7 +3,7 @@ namespace Canvas2D {
         #region Public Functions
         #region Undo
         public void Undo() {
-            if(CanUndo) {
+            if(CanUndo()) {
                 var buffers = _undoRedoBuffers;
                 var buffer = buffers[_ixUndoRedoBuffer--];
                 if(buffer.Type == Canvas.UndoRedoType.Ungroup) {
@@ -16,12 +16,12 @@ namespace Canvas2D {
                         if(!groupIds.Contains(groupId)) {
                             groupIds.Add(groupId);
                         }
-                        RemoveObject(objId);
+                        DeleteObj(objId);
                     }
                     foreach(var groupId in groupIds) {
                         var groupBuffer = _objBuffers[groupId];
                         var container = (Object.VContainer)groupBuffer.Objs[groupBuffer.IxActive].Clone();
-                        RestoreObject(container);
+                        ReplaceObj(container);
                     }
                 }
                 else {
@@ -29,14 +29,14 @@ namespace Canvas2D {
                         var objBuffer = _objBuffers[objId];
                         if((objBuffer.IxActive = objBuffer.IxActive - 1) == -1) {
                             if(objBuffer.Objs[0] is Object.VContainer && buffer.Type == Canvas.UndoRedoType.Group) {
-                                Ungroup((Object.VObject)objBuffer.Objs[0].Clone());
+                                UngroupObj((Object.VObject)objBuffer.Objs[0].Clone());
                             }
-                            RemoveObject(objId);
+                            DeleteObj(objId);
                         }
                         else {
                             var obj = (Object.VObject)objBuffer.Objs[objBuffer.IxActive].Clone();
                             obj.SetBufferIndex(objBuffer.Objs, objBuffer.IxActive);
-                            RestoreObject(obj);
+                            ReplaceObj(obj);
                         }
                     }
                 }
@@ -47,9 +47,9 @@ namespace Canvas2D {
         public System.Collections.Generic.List<Object.VObject> UngroupSelObjs() {
             System.Collections.Generic.List<Object.VObject> result = new System.Collections.Generic.List<Object.VObject>();
             if(_activeTool == Tools.Object) {
-                Object.VObject[] selObjs = GetSelObjs();
+                Object.VObject[] selObjs = SelObjs;
                 foreach(Object.VObject selObj in selObjs) {
-                    foreach(Object.VObject obj in Ungroup(selObj)) {
+                    foreach(Object.VObject obj in UngroupObj(selObj)) {
                         result.Add(obj);
                     }
                 }
@@ -77,7 +77,7 @@ namespace Canvas2D {
                 _selObj.IsDirty = true;
                 _selObj.RebuildPath();
                 _selObj.FinishEdit(closePath);
-                _selObj.UpdateBounds();
+                _selObj.UpdateBound();
             }
         }
         #endregion
@@ -91,7 +91,7 @@ namespace Canvas2D {
             System.Drawing.Size canvasSize = default;
             if(resize) {
                 if(!skipRefresh) {
-                    SetRedraw(false, false);
+                    EnableRedraw(false, false);
                 }
                 if(_backImage != null) {
                     var width = (int)(_backImage.Size.Width * _backImageSizePct.Width);
@@ -102,26 +102,26 @@ namespace Canvas2D {
                     _orgCanvasSize = canvasSize;
                     _picAspectRatio = _backImage.Size.Width / (float)_backImage.Size.Height;
                     _imageDPI = _backImage.GetDpi();
-                    ClearUndoRedo();
+                    DeleteAllObjBuffer();
                 }
                 if(!skipRefresh) {
-                    forcePicBoxResize();
-                    SetRedraw(true, false);
+                    UpdateCanvasLayout();
+                    EnableRedraw(true, false);
                 }
             }
             if(!skipRefresh) {
                 ImageBox.Invalidate();
-                redrawBackImage(null);
+                RedrawBackImage(null);
             }
         }
 
         internal void LoadBackImage(System.Drawing.Image image, bool reload, bool resetSize) {
             _backImage = image;
             if(reload) {
-                SetRedraw(false, true);
+                EnableRedraw(false, true);
                 if(_backImage != null) {
                     _backImage = (System.Drawing.Image)image.Clone();
-                    _orgBackImage.Dispose();
+                    _orgBackImage?.Dispose();
                     Image = new System.Drawing.Bitmap(_backImage);
                     _backImage.Dispose();
                     _backImage = new System.Drawing.Bitmap(Image);
@@ -133,16 +133,16 @@ namespace Canvas2D {
                     }
                     _picAspectRatio = _backImage.Size.Width / (float)_backImage.Size.Height;
                     _imageDPI = _backImage.GetDpi();
-                    ClearUndoRedo();
-                    forcePicBoxResize();
+                    DeleteAllObjBuffer();
+                    UpdateCanvasLayout();
                     foreach(Object.VObject obj in _objs) {
                         obj.IsDirty = true;
                     }
                 }
-                SetRedraw(true, true);
+                EnableRedraw(true, true);
             }
             ImageBox.Invalidate();
-            redrawBackImage(null);
+            RedrawBackImage(null);
         }
 
         #endregion
@@ -167,7 +167,7 @@ namespace Canvas2D {
             imageStream = (System.IO.MemoryStream)formatter.Deserialize(stream);
             bool hasImage = imageStream.Length > 0L;
             if(hasImage) {
-                image.Dispose();
+                image?.Dispose();
                 image = new System.Drawing.Bitmap(System.Drawing.Image.FromStream(imageStream, true, true));
                 imageStream.Close();
             }
@@ -230,7 +230,7 @@ namespace Canvas2D {
         }
 
         private void Canvas_Load(object sender, System.EventArgs e) {
-            initCanvas();
+            InitCanvas();
         }
 
         private void Canvas_ParentChanged(object sender, System.EventArgs e) {
@@ -243,7 +243,7 @@ namespace Canvas2D {
         }
 
         protected void Canvas_Resize(object sender, System.EventArgs e) {
-            forcePicBoxResize();
+            UpdateCanvasLayout();
         }
 
         private void Canvas_Scroll(object sender, System.Windows.Forms.ScrollEventArgs e) {
@@ -298,15 +298,15 @@ namespace Canvas2D {
                 case HandlePos.TopCenter: break;
                 }
                 _backImagePos = _backImagePos + delta;
-                SetDrawMode(false);
-                forcePicBoxResize(newSize);
+                EnableRedraw(false);
+                ResizePictureBox(newSize);
                 switch(handle) {
                 case HandlePos.TopRight: case HandlePos.RightCenter: case HandlePos.BottomRight: HorizontalScroll.Value = HorizontalScroll.Maximum; break;
                 }
                 if(handle == HandlePos.BottomLeft || handle == HandlePos.BottomCenter || handle == HandlePos.BottomRight) {
                     VerticalScroll.Value = VerticalScroll.Maximum;
                 }
-                SetDrawMode(true);
+                EnableRedraw(true);
             }
         }
 
@@ -321,9 +321,9 @@ namespace Canvas2D {
                 if(_selObj == null) {
                     Object.VObject drawObj = DrawObj;
                     if(_enableAddOriginal || drawObj is Object.VImage) {
-                        SelectObj(AddDrawObj(_lastClickLoc, true));
+                        SelectedObj = AddObject(_lastClickLoc, true);
                         System.Windows.Forms.MouseEventArgs mouseArgs = new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.None, 1, (int)_lastClickLoc.X, (int)_lastClickLoc.Y, 0);
-                        OnObjAdded(new PicBoxMouseArgs(_selObj, mouseArgs));
+                        OnNewObjectAdded(new CanvasEventArgs(_selObj, mouseArgs));
                     }
                 }
                 else {
@@ -331,8 +331,8 @@ namespace Canvas2D {
                         Object.VCallout callout = (Object.VCallout)_selObj;
                         editBox.Text = callout.Text;
                         callout.Text = string.Empty;
-                        InvalidateObj(callout);
-                        System.Drawing.RectangleF bounds = callout.Bounds;
+                        Redraw(callout);
+                        System.Drawing.RectangleF bounds = callout.Bound;
                         System.Drawing.SizeF stroke = callout.Stroke;
                         float inflateX = -stroke.Width;
                         System.Drawing.SizeF strokeY = callout.Stroke;
@@ -349,7 +349,7 @@ namespace Canvas2D {
                         }
                         editBox.Show();
                         editBox.Focus();
-                        OnSelectedObjEditText(new CanvasEventArgs(_selObj));
+                        OnTextEditStarted(new CanvasEventArgs(_selObj));
                     }
                 }
             }
@@ -377,16 +377,16 @@ namespace Canvas2D {
                 System.Drawing.Point point = System.Drawing.Point.Round(location);
                 Object.VObject hitObj;
                 int hitIxCP;
-                HitTest(location, out hitObj, out hitIxCP);
+                GetHitObject(location, out hitObj, out hitIxCP);
                 if(e.Button == System.Windows.Forms.MouseButtons.Left && _action != Actions.AddObjectCP) {
                     if(_activeTool == Tools.Pan) {
                         _action = Actions.Pan;
-                        ImageBox.Cursor = new System.Windows.Forms.Cursor(GetType(), Internal.KeyNameLookup.GetString(3340));
+                        ImageBox.Cursor = new System.Windows.Forms.Cursor(GetType(), Internal.ResourceStrings.Get(3340));
                     }
                     else {
-                        if(_activeTool != Tools.MultiArea) {
-                            if(hitObj == null || (!ctrl && !hitObj.IsSelected)) {
-                                DeselectAll(true);
+                        if(_activeTool != Tools.SelectArea) {
+                            if(hitObj == null || (!ctrl && !hitObj.Selected)) {
+                                ClearSelected(true);
                             }
                         }
                         if(hitObj == null) {
@@ -395,34 +395,34 @@ namespace Canvas2D {
                                 _action = Actions.MoveBackImage;
                                 ImageBox.Cursor = System.Windows.Forms.Cursors.SizeAll;
                             }
-                            else if(_activeTool == Tools.MultiArea) {
-                                _selAreaObj.IsSelected = false;
+                            else if(_activeTool == Tools.SelectArea) {
+                                _selAreaObj.Selected = false;
                                 _selAreaObj.Location = location;
-                                SelectObj(_selAreaObj);
-                                _selIxCP = _selObj.GetInitialCPIndex();
+                                SelectedObj = _selAreaObj;
+                                _selIxCP = _selObj.IxCPFirst;
                                 if(_selObj is Object.VPolygon) {
-                                    _selObj.AddCurPoint(location);
+                                    _selObj.AddControlPoint(location);
                                     _action = Actions.AddObjectCP;
                                 }
                                 else {
                                     _action = Actions.ResizeObject;
                                 }
-                                OnSelAreaStarted(new PicBoxMouseArgs(_selObj, e));
+                                OnSelAreaStarted(new CanvasEventArgs(_selObj, e));
                             }
                             else if(drawObj == null) {
                                 _action = Actions.SelectObjects;
                                 _selRectF = System.Drawing.RectangleF.Empty;
-                                SelectObj(null);
+                                SelectedObj = null;
                             }
                             else if(drawObj is Object.VImage) {
-                                SelectObj(null);
+                                SelectedObj = null;
                                 _action = Actions.None;
                             }
                             else {
                                 _action = Actions.AddObject;
                             }
                         }
-                        else if(ctrl && hitObj.IsSelected && hitIxCP == -1) {
+                        else if(ctrl && hitObj.Selected && hitIxCP == -1) {
                             _action = Actions.None;
                             hitObj.IsMoving = false;
                             hitObj.IsResizing = false;
@@ -430,22 +430,22 @@ namespace Canvas2D {
                         }
                         else {
                             if(hitIxCP == -1) {
-                                _action = hitObj.IsMovable ? Actions.MoveObject : Actions.None;
+                                _action = hitObj.IsMovable ? Actions.MoveObjects : Actions.None;
                             }
                             else {
                                 _action = hitObj.IsResizable ? Actions.ResizeObject : Actions.None;
                             }
-                            SelectObj(hitObj);
+                            SelectedObj = hitObj;
                             _selIxCP = hitIxCP;
                         }
                     }
                 }
                 else if(e.Button == System.Windows.Forms.MouseButtons.Right) {
                     if(_activeTool == Tools.Object || _activeTool == Tools.SelectMultiArea) {
-                        if(hitObj == null || (!ctrl && !hitObj.IsSelected)) {
-                            DeselectAll(false);
+                        if(hitObj == null || (!ctrl && !hitObj.Selected)) {
+                            ClearSelected(false);
                         }
-                        SelectObj(hitObj);
+                        SelectedObj = hitObj;
                     }
                 }
                 _oldOrgLoc = e.Location;
@@ -453,7 +453,7 @@ namespace Canvas2D {
                 if(_activeTool == Tools.Object) {
                     _drawMode = DrawModes.Fast;
                 }
-                OnPicBoxMouseDown(new PicBoxMouseArgs(_selObj, e));
+                OnCanvasMouseDown(new CanvasEventArgs(_selObj, e));
             }
         }
         #endregion

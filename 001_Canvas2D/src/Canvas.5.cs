@@ -12,7 +12,7 @@ namespace Canvas2D
     /// </summary>
     public sealed partial class Canvas: UserControl
     {
-        protected void picCanvas_MouseMove(Object sender, MouseEventArgs e)
+        protected void picCanvas_MouseMove(object sender, MouseEventArgs e)
         {
             PointF pt;
             SizeF size;
@@ -50,15 +50,15 @@ namespace Canvas2D
                     if (_activeTool != Tools.Pan) {
                         VObject curObj;
                         int ixCP;
-                        getMouseOverInfo(curLoc, out curObj, out ixCP);
+                        GetHitObject(curLoc, out curObj, out ixCP);
                         ClearHighlighted();
                         ImageBox.Cursor = _toolCursor;
                         if (curObj != null) {
-                            curObj.setHighlighted(true);
+                            curObj.Highlighted = true;
                             if (ixCP == -1)
-                                ImageBox.Cursor = curObj.isMovable() ? curObj.getCursor() : Cursors.Default;
+                                ImageBox.Cursor = curObj.IsMovable ? curObj.Cursor() : Cursors.Default;
                             else
-                                ImageBox.Cursor = curObj.isResizable() ? curObj.getCursor(ixCP) : Cursors.Default;
+                                ImageBox.Cursor = curObj.IsResizable ? curObj.CPCursor(ixCP) : Cursors.Default;
                         } else {
                             // Ctrl over an empty area with a background image signals that the
                             // image can be dragged.
@@ -72,7 +72,7 @@ namespace Canvas2D
                     Size szDist = Size.Subtract(new Size(_oldOrgLoc), new Size(e.Location));
                     // The subtraction scrolls against the drag direction, so the content follows
                     // the cursor.
-                    ScrollTo(HorizontalScroll.Value + szDist.Width, VerticalScroll.Value + szDist.Height);
+                    SetScrollBarValue(HorizontalScroll.Value + szDist.Width, VerticalScroll.Value + szDist.Height);
                     break;
                 case Actions.SelectObjects:
                     // SelectObjectsing multi-Objects mode.
@@ -84,8 +84,8 @@ namespace Canvas2D
 
                     // Check all objects, determine selected objects or not.
                     bool bChanged = false;
-                    foreach (VObject o in getObjs()) {
-                        Region reg = o.getRegion();
+                    foreach (VObject o in GetActiveObjs()) {
+                        Region reg = o.GetRegion();
                         reg.Intersect(_selRectF);
 
                         if (reg.IsEmpty(_gCanvas)) {
@@ -93,27 +93,27 @@ namespace Canvas2D
                             // keep their current state.
                             if (!bCtl) {
                                 // Change state to unselected outside this region.
-                                if (o.isSelected()) {
-                                    updRegOld = RectangleF.Union(updRegOld, o.getBoundF());
+                                if (o.Selected) {
+                                    updRegOld = RectangleF.Union(updRegOld, o.GetObjBoundRectF(false));
                                     bChanged = true;
                                 }
-                                o.setSelected(false);
+                                o.Selected = false;
                                 OnObjectUnselected(o);
                             }
                         } else {
                             // Change state to selected in this region.
-                            if (!o.isSelected()) {
-                                updRegNew = RectangleF.Union(updRegNew, o.getBoundF());
+                            if (!o.Selected) {
+                                updRegNew = RectangleF.Union(updRegNew, o.GetObjBoundRectF(false));
                                 bChanged = true;
                             }
-                            o.setSelected(true);
-                            setSingleSelection(false);
+                            o.Selected = true;
+                            SetSingleSelection(false);
                         }
                     }
 
                     // Update redraw region if state was changed.
                     if (bChanged)
-                        OnSelectionChanged(new CanvasEventArgs(getSelectedObjs()));
+                        OnSelectedObjChanged(new CanvasEventArgs(SelObjs));
                     break;
                 case Actions.MoveObjects:
                     // Move object(s).
@@ -127,20 +127,20 @@ namespace Canvas2D
                     // is then (-2,0), which is applied to the first object.
                     SizeF sizeP2 = size;
 
-                    var lst = getObjs();
+                    var lst = GetActiveObjs();
 
-                    foreach (VObject o in getSelectedObjs()) {
+                    foreach (VObject o in SelObjs) {
                         // Objects that cannot be cleared locally force a full ImageBox repaint.
-                        if (o.avoidClear())
+                        if (o.AvoidClear())
                             ImageBox.Invalidate();
                         // Highlight fills are processed live during the move. Other fills only
                         // need a re-render if they draw from the background.
-                        if (o.getFillType() == VObject.FillTypes.Highlight)
-                            o.processOtherProcs(true);
+                        if (o.FillType == VObject.FillTypes.Highlight)
+                            o.ProcessOtherProcs(true);
                         else
-                            o.needUpdate = o.needsBackground();
-                        updRegOld = RectangleF.Union(updRegOld, o.getBoundF());
-                        o.processObj(ref size);
+                            o.IsDirty = o.NeedsBackground();
+                        updRegOld = RectangleF.Union(updRegOld, o.GetObjBoundRectF(false));
+                        o.Move(ref size);
 
                         // If the size was changed by processing, apply the difference to the selected objects processed before.
                         if (size != sizeP2) {
@@ -149,16 +149,16 @@ namespace Canvas2D
                             // relies on getSelectedObjs returning objects in the same order as
                             // getObjs, so that "before o" means "already moved".
                             foreach (VObject o2 in lst) {
-                                if (!o2.isSelected())
+                                if (!o2.Selected)
                                     continue;
                                 if (o2 == o)
                                     break;
-                                o2.processObj(ref szDiff);
+                                o2.Move(ref szDiff);
                             }
                             sizeP2 = size;
                         }
 
-                        updRegNew = RectangleF.Union(updRegNew, o.getBoundF());
+                        updRegNew = RectangleF.Union(updRegNew, o.GetObjBoundRectF(false));
                     }
 
                     // _oldLoc advances only by the delta that was actually applied, not to the
@@ -166,50 +166,50 @@ namespace Canvas2D
                     // next mouse move, and the cursor keeps its offset from the objects.
                     _oldLoc = Point.Add(_oldLoc, Size.Round(size));
 
-                    OnSelectedObjsMoving(new CanvasEventArgs(lst.ToArray(), e));
+                    OnSelectedObjMoving(new CanvasEventArgs(SelObjs, e));
 
                     break;
                 case Actions.AddObject:
                     // Use _selObj as adding object.
-                    setSelObj(createObj(actLoc));
-                    _selObj.processOtherProcs(true);
+                    SelectedObj = AddObject(actLoc);
+                    _selObj.ProcessOtherProcs(true);
                     _selObj.BeginEdit();
-                    OnObjectAdded(new CanvasEventArgs(_selObj, e));
-                    _selIxCP = _selObj.getStartIndexCP();
+                    OnNewObjectAdded(new CanvasEventArgs(_selObj, e));
+                    _selIxCP = _selObj.IxCPFirst;
 
                     // Polygons collect points one click at a time. Other shapes are sized by
                     // dragging.
                     _action = _selObj is VPolygon ? Actions.AddObjectCP : Actions.ResizeObject;
 
-                    beginResize(e);
+                    BeginResize(e);
 
                     break;
                 case Actions.ResizeObject:
                 case Actions.AddObjectCP:
                     // Resize object.
-                    _selObj.processOtherProcs(true);
-                    if (_selObj.avoidClear())
+                    _selObj.ProcessOtherProcs(true);
+                    if (_selObj.AvoidClear())
                         ImageBox.Invalidate();
 
                     // Ctrl fixes the aspect ratio only while resizing. MouseUp clears it again.
                     if (_selObj is VRectFrame) {
-                        ((VRectFrame)_selObj).setFixedRatio(bCtl);
+                        ((VRectFrame)_selObj).IsLockAspectRatio = bCtl;
                     }
 
                     // The selection area object can be hidden and is shown as soon as it is
                     // resized.
                     if (_selObj == _selAreaObj) {
-                        if (!_selAreaObj.isVisible())
-                            _selObj.setVisible(true);
+                        if (!_selAreaObj.Visible)
+                            _selObj.Visible = true;
                     }
 
-                    updRegOld = _selObj.getBoundF();
+                    updRegOld = _selObj.GetObjBoundRectF(false);
                     // setIndexCPLocation may change _selIxCP, for example when a handle is dragged
                     // past the opposite side. The cursor below is taken from the updated index.
-                    _selObj.setIndexCPLocation(ref _selIxCP, actLoc);
-                    updRegNew = _selObj.getBoundF();
+                    _selObj.SetCPLoc(ref _selIxCP, actLoc);
+                    updRegNew = _selObj.GetObjBoundRectF(false);
 
-                    ImageBox.Cursor = _selObj.getCursor(_selIxCP);
+                    ImageBox.Cursor = _selObj.CPCursor(_selIxCP);
 
                     OnSelectedObjResizing(new CanvasEventArgs(_selObj, e));
 
@@ -241,7 +241,7 @@ namespace Canvas2D
                     // Objects that draw from the background must re-render because the background
                     // has moved.
                     foreach (VObject o in _objs) {
-                        o.needUpdate = o.needsBackground();
+                        o.IsDirty = o.NeedsBackground();
                     }
                     break;
                 case Actions.ResizePicBox:
@@ -308,7 +308,7 @@ namespace Canvas2D
                     // Neighbours overlapping the new bound are repainted too, so lines drawn
                     // between objects stay correct.
                     foreach (VObject o in _objs) {
-                        var rc = o.getBound();
+                        var rc = o.Bound;
                         if (updRegNew.IntersectsWith(rc))
                             ImageBox.Invalidate(rc);
                     }
@@ -334,7 +334,7 @@ namespace Canvas2D
             OnCanvasMouseMove(e);
         }
 
-        protected void picCanvas_MouseUp(Object sender, MouseEventArgs e)
+        protected void picCanvas_MouseUp(object sender, MouseEventArgs e)
         {
             // Mouse up restores normal drawing so the next paint uses _ipMode instead of nearest
             // neighbour.
@@ -346,33 +346,33 @@ namespace Canvas2D
                 // AddObject is replaced on the first mouse move, so a release that is still in
                 // AddObject means no drag happened and no object is created.
                 case Actions.AddObject:
-                    setSelObj(null);
+                    SelectedObj = null;
                     break;
                 case Actions.MoveObjects:
                     // These cases use _selObj without a null check, so it must be set while moving
                     // or resizing.
-                    _selObj.processOtherProcs(false);
-                    _selObj.needUpdate = true;
+                    _selObj.ProcessOtherProcs(false);
+                    _selObj.IsDirty = true;
                     foreach (VObject o in _objProcs) {
-                        o.needUpdate = true;
+                        o.IsDirty = true;
                     }
-                    foreach (VObject o in getSelectedObjs()) {
-                        o.needUpdate = true;
+                    foreach (VObject o in SelObjs) {
+                        o.IsDirty = true;
                     }
-                    OnSelectedObjsMoved(new CanvasEventArgs(getSelectedObjs(), e));
+                    OnSelectedObjMoved(new CanvasEventArgs(SelObjs, e));
                     break;
                 case Actions.Pan:
                     ImageBox.Cursor = new Cursor(GetType(), Internal.ResourceStrings.Get(2542));
                     break;
                 case Actions.ResizeObject:
-                    _selObj.processOtherProcs(false);
-                    _selObj.needUpdate = true;
+                    _selObj.ProcessOtherProcs(false);
+                    _selObj.IsDirty = true;
                     _selObj.ResetCPState();
                     foreach (VObject o in _objProcs) {
-                        o.needUpdate = true;
+                        o.IsDirty = true;
                     }
-                    foreach (VObject o in getSelectedObjs()) {
-                        o.needUpdate = true;
+                    foreach (VObject o in SelObjs) {
+                        o.IsDirty = true;
                     }
                     OnSelectedObjResized(new CanvasEventArgs(_selObj, e));
                     break;
@@ -392,7 +392,7 @@ namespace Canvas2D
                 _action = Actions.None;
 
             if (_selObj is VRectFrame)
-                ((VRectFrame)_selObj).setFixedRatio(false);
+                ((VRectFrame)_selObj).IsLockAspectRatio = false;
 
             scrollTimer.Stop();
             EnableRedraw(true);
@@ -412,19 +412,19 @@ namespace Canvas2D
 
         private void OnCanvasEventRaised(object sender, EventArgs e)
         {
-            RaiseCanvasEvent(e);
+            OnCanvasResize(e);
         }
 
         private void OnCanvasStateChanged(object sender, EventArgs e)
         {
-            RaiseStateChanged(e);
+            OnCanvasMouseLeave(e);
         }
 
-        protected void picCanvas_Paint(Object sender, PaintEventArgs e)
+        protected void picCanvas_Paint(object sender, PaintEventArgs e)
         {
             // _gCanvas is also the Graphics used for the region tests in MouseMove.
             if (_updateBuffer)
-                GetCanvas(_gCanvas, true);
+                DrawMainDrawing(_gCanvas, true);
 
             e.Graphics.PixelOffsetMode = PixelOffsetMode.Half; // To make antialiased lines clear.
 
@@ -444,7 +444,7 @@ namespace Canvas2D
                 e.Graphics.DrawImage(_bmpCanvas, 0, 0, width, height);
                 ImageBox.Size = new Size(width, height);
 
-                resizeObjectsAll();
+                ResizeObjectsAll();
                 _pendingResizeImage = false;
                 EnableRedraw(true);
             } else {
@@ -461,24 +461,24 @@ namespace Canvas2D
 
             switch (_activeTool) {
                 case Tools.SelectArea:
-                    _selAreaObj.draw(e.Graphics);
-                    _selAreaObj.drawSelLines(e.Graphics);
+                    _selAreaObj.Draw(e.Graphics);
+                    _selAreaObj.DrawSelLines(e.Graphics);
                     break;
                 case Tools.SelectMultiArea:
-                    foreach (VObject o in getAreaObjs()) {
-                        o.draw(e.Graphics);
-                        if (o.isSelected() || o.isHighlighted())
-                            o.drawSelLines(e.Graphics);
+                    foreach (VObject o in GetSelObjects()) {
+                        o.Draw(e.Graphics);
+                        if (o.Selected || o.Highlighted)
+                            o.DrawSelLines(e.Graphics);
                     }
                     foreach (VObject o in _objs) {
-                        if (o.isSelected() || o.isHighlighted())
-                            o.drawSelLines(e.Graphics);
+                        if (o.Selected || o.Highlighted)
+                            o.DrawSelLines(e.Graphics);
                     }
                     break;
                 case Tools.Object:
                     foreach (VObject o in _objs) {
-                        if (o.isSelected() || o.isHighlighted())
-                            o.drawSelLines(e.Graphics);
+                        if (o.Selected || o.Highlighted)
+                            o.DrawSelLines(e.Graphics);
                     }
                     break;
             }
@@ -490,7 +490,7 @@ namespace Canvas2D
                 Pen pen = new Pen(SystemColors.Control);
                 try {
                     pen.DashStyle = DashStyle.Dash;
-                    e.Graphics.DrawRectangle(pen, getRect(_selRectF));
+                    e.Graphics.DrawRectangle(pen, Rectangle.Round(_selRectF));
                 } finally {
                     if (pen != null)
                         ((IDisposable)pen).Dispose();
@@ -509,7 +509,7 @@ namespace Canvas2D
             // the edge zone, and MouseUp turns it back on as well.
             EnableRedraw(false);
             Size szResize = (Size)scrollTimer.Tag;
-            ScrollTo(HorizontalScroll.Value + szResize.Width, VerticalScroll.Value + szResize.Height);
+            SetScrollBarValue(HorizontalScroll.Value + szResize.Width, VerticalScroll.Value + szResize.Height);
         }
 
         private void OnCanvasRefreshRequested(object sender, EventArgs e)
@@ -531,7 +531,7 @@ namespace Canvas2D
             // Insert the object before the node at index getOrder(). Example: order 2 in a list of
             // five puts it third. An order past the end appends it, and an order of zero or less
             // puts it first.
-            for (int i = 0; i < obj.getOrder(); i++) {
+            for (int i = 0; i < obj.ZOrder; i++) {
                 if (node == null)
                     break;
                 node = node.Next;
@@ -542,14 +542,14 @@ namespace Canvas2D
             else
                 _objs.AddBefore(node, obj);
 
-            setModified(true);
+            SetModified(true);
         }
 
         protected void AdjustMaxObjBuffers()
         {
             // A limit of zero keeps no history at all. A negative limit skips all trimming below.
             if (_maxUndoRedo == 0) {
-                clearObjBuffers();
+                DeleteAllObjBuffer();
                 return;
             }
 
@@ -587,20 +587,20 @@ namespace Canvas2D
         protected void AdjustNeedUpdate(VObject obj, VObject modObj)
         {
             if (obj is VContainer) {
-                var objs = (obj as VContainer).getObjs();
+                var objs = (obj as VContainer).GetObjs();
                 foreach (var o in objs)
                     UpdateMatchingObjects(o);
                 return;
             }
 
-            var rc = obj.getBound();
-            switch (obj.getFillType()) {
+            var rc = obj.Bound;
+            switch (obj.FillType) {
                 default:
                     return;
                 case VObject.FillTypes.Zoom:
                 case VObject.FillTypes.Highlight:
-                    if (obj.isCovered(modObj)) {
-                        obj.needUpdate = true;
+                    if (obj.IsCovered(modObj)) {
+                        obj.IsDirty = true;
                         ImageBox.Invalidate(rc);
                         if (!_objProcs.Contains(obj))
                             _objProcs.AddLast(obj);
@@ -612,7 +612,7 @@ namespace Canvas2D
                         // invalidating it again. The object stays in _objProcs.
                         if (_objProcs.Contains(obj)) {
                             if (obj.Tag != null) {
-                                obj.needUpdate = true;
+                                obj.IsDirty = true;
                                 ImageBox.Invalidate(rc);
                                 obj.Tag = null;
                             }
@@ -621,7 +621,7 @@ namespace Canvas2D
                     break;
                 case VObject.FillTypes.Blur:
                     // Blur objects are only queued here. They are not invalidated immediately.
-                    if (obj.isCovered(modObj)) {
+                    if (obj.IsCovered(modObj)) {
                         if (!_objProcs.Contains(obj))
                             _objProcs.AddLast(obj);
                     }
@@ -639,14 +639,14 @@ namespace Canvas2D
             // Objects are scaled from their original location, not their current one, so repeated
             // resizes do not accumulate rounding. Example: an original X of 100 with a factor of
             // 1.5 gives 150.
-            var loc = obj.getOriginalLocation();
-            obj.setSize(new SizeF(loc.Width * widthFactor, loc.Height * heightFactor));
-            obj.setLocation(new PointF(loc.X * widthFactor, loc.Y * heightFactor));
+            var loc = obj.GetOriginalLocation();
+            obj.Size = new SizeF(loc.Width * widthFactor, loc.Height * heightFactor);
+            obj.Location = new PointF(loc.X * widthFactor, loc.Y * heightFactor);
             // The 2D points are rebuilt after the size and location change, and the 4D points
             // after them.
-            obj.set2dPoints();
-            obj.needUpdate = true;
-            obj.set4dPoints();
+            obj.Set2dPoints();
+            obj.IsDirty = true;
+            obj.Set4dPoints();
         }
 
         /// <summary>
@@ -667,46 +667,46 @@ namespace Canvas2D
 
         /// <summary>
         /// Each handle control is centred on a corner or an edge midpoint of the selection bound,
-        /// and its Tag must be a Sides value. Example: a handle 8 wide at LeftTop gets Left =
+        /// and its Tag must be a HandlePos value. Example: a handle 8 wide at TopLeft gets Left =
         /// rc.Left - 4.
         /// </summary>
         protected void AdjustPicCPsLoc()
         {
             if (_cpPics != null) {
-                Rectangle rc = Rectangle.Round(getSelectedBound());
+                Rectangle rc = Rectangle.Round(GetSelectedBound());
                 foreach (Control ctl in _cpPics) {
                     int width = ctl.Width / 2;
                     int height = ctl.Height / 2;
-                    switch ((Sides)ctl.Tag) {
-                        case Sides.LeftTop:
+                    switch ((HandlePos)ctl.Tag) {
+                        case HandlePos.TopLeft:
                             ctl.Left = rc.Left - width;
                             ctl.Top = rc.Top - height;
                             break;
-                        case Sides.CenterTop:
+                        case HandlePos.TopCenter:
                             ctl.Left = rc.Left + rc.Width / 2 - width;
                             ctl.Top = rc.Top - height;
                             break;
-                        case Sides.RightTop:
+                        case HandlePos.TopRight:
                             ctl.Left = rc.Right - width;
                             ctl.Top = rc.Top - height;
                             break;
-                        case Sides.LeftCenter:
+                        case HandlePos.LeftCenter:
                             ctl.Left = rc.Left - width;
                             ctl.Top = rc.Top + rc.Height / 2 - height;
                             break;
-                        case Sides.RightCenter:
+                        case HandlePos.RightCenter:
                             ctl.Left = rc.Right - width;
                             ctl.Top = rc.Top + rc.Height / 2 - height;
                             break;
-                        case Sides.LeftBottom:
+                        case HandlePos.BottomLeft:
                             ctl.Left = rc.Left - width;
                             ctl.Top = rc.Bottom - height;
                             break;
-                        case Sides.CenterBottom:
+                        case HandlePos.BottomCenter:
                             ctl.Left = rc.Left + rc.Width / 2 - width;
                             ctl.Top = rc.Bottom - height;
                             break;
-                        case Sides.RightBottom:
+                        case HandlePos.BottomRight:
                             ctl.Left = rc.Right - width;
                             ctl.Top = rc.Bottom - height;
                             break;
@@ -730,15 +730,15 @@ namespace Canvas2D
         protected void AlignObjects(Size canvasSize)
         {
             foreach (VObject o in _objs) {
-                o.set2dPoints(canvasSize);
-                o.set4dPoints();
+                o.Set2dPoints(canvasSize);
+                o.Set4dPoints();
             }
         }
 
         protected void ClearHighlighted()
         {
-            foreach (VObject o in getObjs())
-                o.setHighlighted(false);
+            foreach (VObject o in GetActiveObjs())
+                o.Highlighted = false;
         }
 
         /// <summary>
@@ -759,16 +759,16 @@ namespace Canvas2D
             // Clearing applies only for the Object and SelectMultiArea tools. For other tools this
             // does nothing.
             if (_activeTool == Tools.Object || _activeTool == Tools.SelectMultiArea) {
-                foreach (VObject o in getObjs()) {
+                foreach (VObject o in GetActiveObjs()) {
                     // Tag records whether each object was selected before clearing.
-                    o.Tag = o.isSelected();
-                    o.setSelected(false);
-                    o.setHighlighted(false);
+                    o.Tag = o.Selected;
+                    o.Selected = false;
+                    o.Highlighted = false;
                 }
                 if (_selObj != null) {
-                    refreshSelObj(_selObj);
+                    Redraw(_selObj);
                     if (!keepSelObj)
-                        setSelObj(null);
+                        SelectedObj = null;
                 }
             }
         }

@@ -191,10 +191,9 @@ namespace Canvas2D
             UpdateStyles();
             DoubleBuffered = true;
 
-            // The selection frame is a child of ImageBox, so its location is in image-box
-            // coordinates rather than canvas coordinates. It starts hidden.
+            // The selection frame is painted by picCanvas_Paint, so its location is in canvas
+            // coordinates like every other object. It starts hidden.
             _selAreaObj = new VRectangle(this, PointF.Empty);
-            ImageBox.Controls.Add(_selAreaObj);
             _selAreaObj.Visible = false;
 
             #endregion
@@ -221,7 +220,7 @@ namespace Canvas2D
             ImageBox.TabIndex = 0;
             ImageBox.TabStop = false;
             ImageBox.Paint += new PaintEventHandler(picCanvas_Paint);
-            ImageBox.Click += new EventHandler(Canvas_Click);
+            ImageBox.DoubleClick += new EventHandler(Canvas_Click);
             ImageBox.MouseDown += new MouseEventHandler(picCanvas_MouseDown);
             ImageBox.MouseLeave += new EventHandler(OnCanvasStateChanged);
             ImageBox.MouseMove += new MouseEventHandler(picCanvas_MouseMove);

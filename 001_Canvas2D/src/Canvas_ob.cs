@@ -11,8 +11,6 @@ namespace Canvas2D
 {
 	public sealed partial class Canvas:UserControl
 	{
-		[DllImport("user32.dll")]
-		private static extern int SendMessage(IntPtr hWnd,int msg,bool wParam,int lParam);
 
 		protected void DeleteObj(int id)
 		{
@@ -32,7 +30,7 @@ namespace Canvas2D
 					// selected object.
 					if(node.Value==_selObj)
 					{
-						OnSelObjChanged(null);
+						SelectedObj=null;
 					}
 
 					node.Value.Dispose();
@@ -64,7 +62,7 @@ namespace Canvas2D
 
 			if(drawBackImage)
 			{
-				g.Clear(arw.BackColor);
+				g.Clear(ImageBox.BackColor);
 				if(_backImage!=null)
 				{
 					// The background size is its pixel size multiplied by _backImageSizePct.
@@ -97,7 +95,7 @@ namespace Canvas2D
 				ctl=this.Parent;
 			}
 
-			SendMessage(ctl.Handle,11,enable,0);
+			WinAPI.SendMessage(ctl.Handle,WinAPI.WM_SETREDRAW,enable,0);
 			// Only enabling with refresh repaints. Disabling never does.
 			if(enable)
 			{
@@ -117,7 +115,7 @@ namespace Canvas2D
 			// back through dstImg. The caller owns that bitmap.
 			if(dstImg==null)
 			{
-				dstImg=new Bitmap(arw.ClientSize.Width,arw.ClientSize.Height);
+				dstImg=new Bitmap(ImageBox.ClientSize.Width,ImageBox.ClientSize.Height);
 				g=Graphics.FromImage(dstImg);
 				g.Clear(Color.White);
 			}
@@ -224,10 +222,10 @@ namespace Canvas2D
 					foreach(VObject obj in objs)
 					{
 						bool removed=_objs.Remove(obj);
-						obj.Parent=con.Id;
+						obj.ParentId=con.Id;
 					}
 					con.SetObjs(objs);
-					OnSelObjChanged(con);
+					SelectedObj=con;
 				}
 			}
 		}
@@ -312,7 +310,7 @@ namespace Canvas2D
 		{
 			// Screen mouse position is mapped to arw client space, unzoomed and rounded to whole
 			// pixels.
-			Point pt=Point.Round(ToUnzoomedPoint(arw.PointToClient(MousePosition)));
+			Point pt=Point.Round(ToUnzoomedPoint(ImageBox.PointToClient(MousePosition)));
 			VObject obj;
 			int ixCP;
 
@@ -329,14 +327,14 @@ namespace Canvas2D
 			{
 				if(msg.Msg==0x100 || msg.Msg == 0x104) //WM_KEYDOWN or WM_SYSKEYDOWN
 				{
-					bool doMove=true;
+					bool doMove=HasSelection&&(keyData==Keys.Up||keyData==Keys.Down||keyData==Keys.Left||keyData==Keys.Right);
 					VObject[] selObjs=SelObjs;
 
 					foreach(VObject obj in selObjs)
 					{
 						if(obj.Visible)
 						{
-							Rectangle rect=_selObj.Bound;
+							Rectangle rect=obj.Bound;
 
 							switch(keyData)
 							{
@@ -359,7 +357,7 @@ namespace Canvas2D
 							if(doMove)
 							{
 								obj.UpdateCPs(_selObj.ShowCPs);
-								arw.Invalidate(rect);
+								ImageBox.Invalidate(rect);
 								obj.VisibleInCanvas=true;
 							}
 						}
@@ -367,7 +365,7 @@ namespace Canvas2D
 
 					if(doMove)
 					{
-						OnSelObjsMoved(new SelObjsEventArgs(selObjs,null));
+						OnSelectedObjMoved(new CanvasEventArgs(selObjs,null));
 						return true;
 					}
 				}
@@ -415,7 +413,7 @@ namespace Canvas2D
 			if(obj.Canvas!=null)
 			{
 				obj.Selected=wasSelected;
-				OnNewObjCreated(obj);
+				AddObjectInOrder(obj);
 				obj.Invalidate();
 			}
 			UpdateObjOrders(true);
@@ -474,12 +472,12 @@ namespace Canvas2D
 						// Repaints the union of the old and new bounds so neither the leftover nor
 						// the new shape is left stale.
 						Rectangle oldRect=Rectangle.Round(RectangleF.Union(replacedObjNodes[ix].Value.UpdateBound(),obj.UpdateBound()));
-						arw.Invalidate(oldRect);
+						ImageBox.Invalidate(oldRect);
 						// The node's value is swapped in place, so the replacement keeps the
 						// original's draw order.
 						replacedObjNodes[ix].Value=obj;
 					}
-					OnSelObjChanged(replacedObjNodes[0].Value);
+					SelectedObj=replacedObjNodes[0].Value;
 				}
 			}
 		}
@@ -533,7 +531,7 @@ namespace Canvas2D
 					}
 					else
 					{
-						OnNewObjCreated(child);
+						AddObjectInOrder(child);
 					}
 					if(child is VRectFrame)
 					{
@@ -558,7 +556,7 @@ namespace Canvas2D
 				Point pos=Point.Empty;
 				// For example, a client width of 800 and an arw width of 600 give Left 100. An arw
 				// 900 wide gives -50, which is clamped up to the margin.
-				pos.X=(this.ClientSize.Width-arw.Width)/2;
+				pos.X=(this.ClientSize.Width-ImageBox.Width)/2;
 				if(HorizontalScroll.Value==0)
 				{
 					int orgScrollX=HorizontalScroll.Value;
@@ -567,29 +565,29 @@ namespace Canvas2D
 						pos.X=AutoScrollMargin.Width;
 						orgScrollX=0;
 					}
-					arw.Left=pos.X;
+					ImageBox.Left=pos.X;
 					HorizontalScroll.Value=orgScrollX;
 				}
 				else if(!HorizontalScroll.Visible)
 				{
-					arw.Left=pos.X;
+					ImageBox.Left=pos.X;
 				}
-				pos.Y=(this.ClientSize.Height-arw.Height)/2;
+				pos.Y=(this.ClientSize.Height-ImageBox.Height)/2;
 				if(VerticalScroll.Value==0)
 				{
 					int orgScrollY=VerticalScroll.Value;
-					pos.Y=(this.ClientSize.Height-arw.Height)/2;
+					pos.Y=(this.ClientSize.Height-ImageBox.Height)/2;
 					if(pos.Y<AutoScrollMargin.Height)
 					{
 						pos.Y=AutoScrollMargin.Height;
 						orgScrollY=0;
 					}
-					arw.Top=pos.Y;
+					ImageBox.Top=pos.Y;
 					VerticalScroll.Value=orgScrollY;
 				}
 				else if(!VerticalScroll.Visible)
 				{
-					arw.Top=pos.Y;
+					ImageBox.Top=pos.Y;
 				}
 			}
 			else
@@ -597,16 +595,16 @@ namespace Canvas2D
 				//Canvas reset
 				if(HorizontalScroll.Value==0)
 				{
-					if(arw.Left!=AutoScrollMargin.Width)
+					if(ImageBox.Left!=AutoScrollMargin.Width)
 					{
-						arw.Left=AutoScrollMargin.Width+Padding.Left;
+						ImageBox.Left=AutoScrollMargin.Width+Padding.Left;
 					}
 				}
 				if(VerticalScroll.Value==0)
 				{
-					if(arw.Top!=AutoScrollMargin.Height)
+					if(ImageBox.Top!=AutoScrollMargin.Height)
 					{
-						arw.Top=AutoScrollMargin.Height+Padding.Top;
+						ImageBox.Top=AutoScrollMargin.Height+Padding.Top;
 					}
 				}
 			}
@@ -631,7 +629,7 @@ namespace Canvas2D
 
 			while(node!=null)
 			{
-				node.Value.Index=ix++;
+				node.Value.ZOrder=ix++;
 				nextNode=node.Next;
 				node=nextNode;
 			}
@@ -649,7 +647,7 @@ namespace Canvas2D
 					_selObj=objs[0];
 					if(generateEvent)
 					{
-						OnSelChanged(new SelObjEventArgs(_selObj));
+						OnSelectedObjChanged(new CanvasEventArgs(_selObj));
 					}
 				}
 			}
@@ -666,7 +664,7 @@ namespace Canvas2D
 					if(!obj.Selected)
 					{
 						VObject[] objs=SelObjs;
-						OnSelObjChanged(objs.Length==0 ? null : objs[0]);
+						SelectedObj=objs.Length==0 ? null : objs[0];
 					}
 				}
 			}
