@@ -17,15 +17,15 @@ namespace Canvas2D.Internal
 		{
 			ColorBlend cb=(ColorBlend)obj;
 			// These keys must match those read in SetObjectData.
-			info.AddValue(KeyNameLookup.aqs(3379),cb.Colors);
-			info.AddValue(KeyNameLookup.aqs(3382),cb.Positions);
+			info.AddValue(KeyNameLookup.Get(3379),cb.Colors);
+			info.AddValue(KeyNameLookup.Get(3382),cb.Positions);
 		}
 
 		public object SetObjectData(object obj,SerializationInfo info,StreamingContext context,ISurrogateSelector selector)
 		{
 			ColorBlend cb=new ColorBlend();
-			cb.Colors=(Color[])info.GetValue(KeyNameLookup.aqs(3379),typeof(Color[]));
-			cb.Positions=(float[])info.GetValue(KeyNameLookup.aqs(3382),typeof(float[]));
+			cb.Colors=(Color[])info.GetValue(KeyNameLookup.Get(3379),typeof(Color[]));
+			cb.Positions=(float[])info.GetValue(KeyNameLookup.Get(3382),typeof(float[]));
 			return cb;
 		}
 	}

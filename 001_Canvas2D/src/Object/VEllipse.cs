@@ -233,7 +233,7 @@ namespace Canvas2D.Object
             // it twice restores the pixels.
             if (_enableXORBorder && !_calloutEnabled)
             {
-                Utilities.DrawEllipse(g, Utilities.RoundRect(GetObjectRect()), _pen, GdiNative.DrawingMode.R2_NOTXORPEN);
+                GdiNative.DrawEllipse(g, Rectangle.Round(GetObjectRect()), _pen, GdiNative.DrawingMode.R2_NOTXORPEN);
                 return;
             }
 
@@ -322,8 +322,8 @@ namespace Canvas2D.Object
                 height_);
 
 
-            Utilities.AdjustCPLoc(this, ref _cps[(int)CPKind.CALLOUT_LOCUS_BEGIN].Loc, cs);
-            Utilities.AdjustCPLoc(this, ref _cps[(int)CPKind.CALLOUT_LOCUS_END].Loc, cs);
+            AdjustPosToBorder(ref _cps[(int)CPKind.CALLOUT_LOCUS_BEGIN].Loc, cs);
+            AdjustPosToBorder(ref _cps[(int)CPKind.CALLOUT_LOCUS_END].Loc, cs);
             // Must be cleared before RebuildPath, which returns at once while it is set.
             _disableUpdatePath = false;
             if (_calloutEnabled)

@@ -73,7 +73,7 @@ namespace Canvas2D.Object {
 				return Cursors.Arrow;
 
 			if (IsCPPolygon(ixCP))
-				return FCursors.GetCurveCursor(Utility.GetIcon(_canvas), Resources.curve1);
+				return FCursors.GetCurveCursor(Utilities.GetIcon(_canvas), Resources.curve1);
             return base.CPCursor(ixCP);
         }
 
@@ -150,7 +150,7 @@ namespace Canvas2D.Object {
 			_cpVisible = true;
 		}
 		internal void ToggleCurveAtPoint(PointF scrLoc) {
-			if (Canvas.CurAction != Canvas.Actions.AddObjectCP) {
+			if (Canvas.Action != Canvas.Actions.AddObjectCP) {
 				var path = PoolPath.Extract();
 				int ix = UpdatePath(ref path, true, scrLoc);
 				if (ix != -1) {
@@ -191,21 +191,21 @@ namespace Canvas2D.Object {
 				return;
 			}
 
-			g.SetPen(_pen, GdiNative.DrawingMode.R2_NOTXORPEN);
+			GdiNative.BeginDraw(g, _pen, GdiNative.DrawingMode.R2_NOTXORPEN);
 			GdiNative.MoveTo(_cps[CPPg.Start].Loc);
 			for (int i = CPPg.Start; i < _cps.Count - NPT_LINE; i += NPT_LINE) {
 				if (IsCPInCurveLine(i))
-					GdiNative.PolyBezierTo(_cps[i + 1].Loc, _cps[i + 2].Loc, _cps[i + 3].Loc);
+					GdiNative.BezierTo(_cps[i + 1].Loc, _cps[i + 2].Loc, _cps[i + 3].Loc);
 				else
 					GdiNative.LineTo(_cps[i + NPT_LINE].Loc);
 			}
 			if (!_isOpenPolygon) {
 				// The closing segment back to the first anchor is left out while vertices are
 				// still being added.
-				if (_canvas.CurAction != Canvas.Actions.AddObjectCP) {
+				if (_canvas.Action != Canvas.Actions.AddObjectCP) {
 					int i = _cps.Count - NPT_LINE;
 					if (IsCPInCurveLine(i)) {
-						GdiNative.PolyBezierTo(_cps[i + 1].Loc, _cps[i + 2].Loc, _cps[CPPg.Start].Loc);
+						GdiNative.BezierTo(_cps[i + 1].Loc, _cps[i + 2].Loc, _cps[CPPg.Start].Loc);
 					} else
 						GdiNative.LineTo(_cps[CPPg.Start].Loc);
 				}
@@ -324,14 +324,14 @@ namespace Canvas2D.Object {
 						path.AddLine(_cps[i].Loc, _cps[i + NPT_LINE].Loc);
 
 					if (getIxLineSegment) {
-						if (path.IsOutlineVisible(loc, pen, HitWidth))
+						if (path.IsOutlineVisible(loc, pen))
 							return GetIxLine(i);
 						// Clearing after each miss keeps the next test to a single segment.
 						path.Reset();
 					}
 				}
 				if (!_isOpenPolygon) {
-					if (_canvas == null || _canvas.CurAction != Canvas.Actions.AddObjectCP) {
+					if (_canvas == null || _canvas.Action != Canvas.Actions.AddObjectCP) {
 						int i = _cps.Count - NPT_LINE;
 						if (IsCPInCurveLine(i)) {
 							path.AddBezier(_cps[i].Loc, _cps[i + 1].Loc, _cps[i + 2].Loc, _cps[CPPg.Start].Loc);
@@ -340,7 +340,7 @@ namespace Canvas2D.Object {
 							path.AddLine(_cps[i].Loc, _cps[CPPg.Start].Loc);
 						}
 						if (getIxLineSegment) {
-							if (path.IsOutlineVisible(loc, pen, HitWidth))
+							if (path.IsOutlineVisible(loc, pen))
 								return GetIxLine(i);
 						}
 						else

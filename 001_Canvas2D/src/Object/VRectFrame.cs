@@ -124,7 +124,7 @@ namespace Canvas2D.Object
       {
         this.CPs[0].Loc = value.Location;
         this.SetCPLoc(7, new PointF(value.Right, value.Bottom));
-        this.UpdateBoundRect();
+        this.UpdateBound();
         this.UpdateCPPath();
         DC.Refresh(this);
       }
@@ -146,7 +146,7 @@ namespace Canvas2D.Object
       set
       {
         _selRectDisabled = value;
-        this.UpdateBoundRect(false);
+        this.UpdateBound();
         DC.Refresh(this);
       }
     }
@@ -185,7 +185,7 @@ namespace Canvas2D.Object
     public override void Resize(SizeF sizeF)
     {
       // sizeF is measured from TopLeft, so TopLeft stays put and only BottomRight is moved.
-      this.SetCPLoc(CPRect.BottomRight, Utility.LocSumSizeF(this.CPs[CPRect.TopLeft].Loc, sizeF));
+      this.SetCPLoc(CPRect.BottomRight, Utilities.LocSumSizeF(this.CPs[CPRect.TopLeft].Loc, sizeF));
     }
  
     /// <summary>
@@ -276,7 +276,7 @@ namespace Canvas2D.Object
       {
         case CPRect.TopLeft:
         case CPRect.BottomRight:
-          return Utility.CursorHVSize();
+          return Utilities.CursorHVSize();
         case CPRect.MiddleLeft:
         case CPRect.MiddleRight:
           return Cursors.SizeWE;
@@ -285,7 +285,7 @@ namespace Canvas2D.Object
           return Cursors.SizeNS;
         case CPRect.TopRight:
         case CPRect.BottomLeft:
-          return Utility.CursorHVRSize();
+          return Utilities.CursorHVRSize();
         default:
           return Cursors.Default;
       }
@@ -443,7 +443,7 @@ namespace Canvas2D.Object
       for (int i = 0; i < this.CPs.Count; i++)
       {
         VObject.ControlPoint cp = this.CPs[i];
-        cp.Loc = Utility.LocSumSizeF(cp.Loc, offset);
+        cp.Loc = Utilities.LocSumSizeF(cp.Loc, offset);
         this.UpdateCPPath(i);
       }
       this.ShapeOrPathChanged();

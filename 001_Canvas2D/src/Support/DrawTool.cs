@@ -1,0 +1,36 @@
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace DrawTool
+{
+    internal static class FCursors
+    {
+        /// <summary>
+        /// Draws mark over cursor and makes a cursor of the result. A cursor made from an icon
+        /// has its hot spot at the centre, so cursor is drawn with its own hot spot there.
+        /// </summary>
+        internal static Cursor GetCurveCursor(Cursor cursor, Bitmap mark)
+        {
+            using (Bitmap bmp = new Bitmap(32, 32))
+            {
+                using (Graphics g = Graphics.FromImage(bmp))
+                {
+                    cursor.Draw(g, new Rectangle(16 - cursor.HotSpot.X, 16 - cursor.HotSpot.Y, cursor.Size.Width, cursor.Size.Height));
+                    g.DrawImage(mark, 0, 0, bmp.Width, bmp.Height);
+                }
+                return new Cursor(bmp.GetHicon());
+            }
+        }
+    }
+
+    /// <summary>
+    /// Stands in for the drawing tool's image resources, whose art these sources do not hold.
+    /// </summary>
+    internal static class Resources
+    {
+        /// <summary>
+        /// The curve mark of the polygon cursor: a blank 32 by 32 placeholder.
+        /// </summary>
+        internal static Bitmap curve1 { get; } = new Bitmap(32, 32);
+    }
+}
