@@ -632,9 +632,9 @@ namespace Canvas2D
 
                     // Set dpi and save
                     var origDpi = new SizeF(bmp.HorizontalResolution, bmp.VerticalResolution);
-                    bmp.SetResolution(_imageDPI.Width, _imageDPI.Height);
+                    bmp.SetDpi(_imageDPI);
                     bmp.Save(filePath, imageFormat);
-                    bmp.SetResolution(origDpi.Width, origDpi.Height);
+                    bmp.SetDpi(origDpi);
                 }
 
                 _isSaving = false;

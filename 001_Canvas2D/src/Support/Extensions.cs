@@ -11,9 +11,13 @@ namespace Canvas2D
         internal static SizeF GetDpi(this Image img) => new SizeF(img.HorizontalResolution, img.VerticalResolution);
 
         /// <summary>
-        /// Only a Bitmap's resolution can be set; other images keep theirs.
+        /// Only a Bitmap's resolution can be set; other images keep theirs, and so does a Bitmap
+        /// given no resolution (0, as a new canvas has and as libgdiplus reports for new bitmaps).
         /// </summary>
-        internal static void SetDpi(this Image img, SizeF dpi) => (img as Bitmap)?.SetResolution(dpi.Width, dpi.Height);
+        internal static void SetDpi(this Image img, SizeF dpi)
+        {
+            if (dpi.Width > 0 && dpi.Height > 0) (img as Bitmap)?.SetResolution(dpi.Width, dpi.Height);
+        }
     }
 }
 
