@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.IO;
 using System.Windows.Forms;
 
 namespace DrawTool
@@ -7,7 +8,8 @@ namespace DrawTool
     {
         /// <summary>
         /// Draws mark over cursor and makes a cursor of the result. A cursor made from an icon
-        /// has its hot spot at the centre, so cursor is drawn with its own hot spot there.
+        /// has its hot spot at the centre, so cursor is drawn with its own hot spot there. The icon
+        /// goes through a stream, as Mono makes no X cursor of an icon handle.
         /// </summary>
         internal static Cursor GetCurveCursor(Cursor cursor, Bitmap mark)
         {
@@ -18,7 +20,13 @@ namespace DrawTool
                     cursor.Draw(g, new Rectangle(16 - cursor.HotSpot.X, 16 - cursor.HotSpot.Y, cursor.Size.Width, cursor.Size.Height));
                     g.DrawImage(mark, 0, 0, bmp.Width, bmp.Height);
                 }
-                return new Cursor(bmp.GetHicon());
+                using (Icon icon = Icon.FromHandle(bmp.GetHicon()))
+                using (MemoryStream stream = new MemoryStream())
+                {
+                    icon.Save(stream);
+                    stream.Position = 0;
+                    return new Cursor(stream);
+                }
             }
         }
     }
