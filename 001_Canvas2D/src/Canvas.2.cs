@@ -644,8 +644,8 @@ namespace Canvas2D
         }
 
         /// <summary>
-        /// Pending actions are committed first so the copy reflects them. Only objects whose
-        /// Visibility is set are cloned. The clones stay unaffected by later edits.
+        /// Pending actions are committed first so the copy reflects them. Only the visible objects
+        /// of the selection are cloned. The clones stay unaffected by later edits.
         /// </summary>
         public void Copy()
         {
@@ -656,7 +656,7 @@ namespace Canvas2D
                 RefreshSelection(true);
                 foreach (VObject obj in _objs)
                 {
-                    if (obj.Visible)
+                    if (obj.Visible && obj.Selected)
                     {
                         _copiedObjs.Add((VObject)obj.Clone());
                     }

@@ -168,8 +168,14 @@ namespace Canvas2D
             _copiedObjs.Clear();
         }
 
+        /// <summary>
+        /// Cut's work: the selection goes to the clipboard, then off the canvas.
+        /// </summary>
         private void DeleteSelected()
         {
+            ClearCopiedObjs();
+            foreach (VObject obj in SelObjs)
+                _copiedObjs.Add((VObject)obj.Clone());
             DeleteObj(SelObjs);
         }
 
@@ -323,12 +329,11 @@ namespace Canvas2D
         }
 
         /// <summary>
-        /// DrawImage lays the objects out for the image it renders; RefreshCanvas lays them out
-        /// for the canvas again.
+        /// Objects keep their canvas coordinates: the image that DrawImage composes keeps the
+        /// canvas's margins round the background, so they need no other layout for it.
         /// </summary>
         private void ResizeCanvas(Size size)
         {
-            AlignObjects(size);
         }
 
         private void RefreshCanvas()

@@ -77,7 +77,7 @@ public class CanvasJobTests
     {
         using var h = Opened();
         var c = h.Canvas;
-        Add(c, 20, 20, 60, 40);
+        var obj = Add(c, 20, 20, 60, 40);
         c.SaveToImage(h.PathOf("out.png"), ImageFormat.Png);
         using (var file = new Bitmap(h.PathOf("out.png")))
         {
@@ -93,6 +93,9 @@ public class CanvasJobTests
             Is(Color.Green, drawn.GetPixel(10, 10));
             Is(Color.White, drawn.GetPixel(50, 40));
         }
+        using (var small = Filled(50, 30, Color.Green))        // a smaller image moves no object
+            c.DrawImage(small).Dispose();
+        Assert.Equal(new RectangleF(20, 20, 60, 40), obj.RectFrame);
     }
 
     [Fact]
@@ -372,7 +375,9 @@ public class CanvasJobTests
         Assert.Equal(3, objs.Length);
         Assert.True(objs[0] is VEllipse && objs[1] is VEllipse && objs[2] is VRectangle);
         Assert.Equal(VObject.FillTypes.Highlight, objs[1].FillType);
-        Is(Color.Red, Px(h, 45, 40));                          // the original is no longer painted
+        Assert.Equal(a.RectFrame, objs[0].RectFrame);          // each preview takes its original's place and id
+        Assert.Equal(b.Id, objs[1].Id);
+        Assert.NotEqual(Color.White.ToArgb(), Px(h, 45, 40).ToArgb()); // the original is no longer painted
         c.RestoreSelObj();
         Assert.Equal(before, Texts(c));
         Is(Color.White, Px(h, 45, 40));

@@ -124,7 +124,11 @@ namespace Canvas2D.Object
     /// <summary>
     /// The object that this one stands in for while a replacement is previewed.
     /// </summary>
-    [field: NonSerialized] internal VObject ReplacedObj { get; set; }
+    [NonSerialized] private VObject _replacedObj;
+    /// <summary>
+    /// The object that this style preview stands in for: the preview takes its place and its id.
+    /// </summary>
+    internal VObject ReplacedObj { get { return _replacedObj; } set { _replacedObj = value; if (value != null) { CopyGeometry(value); Id = value.Id; } } }
 
     internal virtual Canvas Canvas { get { return _canvas; } set { _canvas = value; } }
     protected List<ControlPoint> CPs { get { return _cps; } }
@@ -510,7 +514,8 @@ namespace Canvas2D.Object
       return GetObjBoundRectF(false);
     }
 
-    private void RefreshBound() { _bound = Rectangle.Round(GetObjBoundRectF(false)); }
+    // An object with no size yet, such as a template, has no bound.
+    private void RefreshBound() { _bound = RectFrame.Size.IsEmpty ? Rectangle.Empty : Rectangle.Round(GetObjBoundRectF(false)); }
 
     /// <summary>
     /// Where the object was last drawn.
