@@ -455,5 +455,24 @@ namespace Tests.Canvas2D
             c.Undo();
             Near(R(50, 50, 60, 40), c.GetObjects()[0].RectFrame);
         });
+
+        // The history limit comes only from an opened canvas file (Open reads it); set it as Open does.
+        [Theory]
+        [InlineData(-1, 4)]
+        [InlineData(1, 2)]
+        [InlineData(0, 0)]
+        public void Undo_HistoryKeepsNoMoreStepsThanTheLimit(int limit, int undoable) => Run((h, c) =>
+        {
+            typeof(Canvas).GetField("_maxUndoRedo", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(c, limit);
+            var a = Rect(c, 50, 50);
+            for (int x = 60; x <= 90; x += 10)
+            {
+                c.AddUndoRedo(a);
+                a.Location = new PointF(x, 50);
+            }
+            int n = 0;
+            for (; c.CanUndo(); n++) c.Undo();
+            Assert.Equal(undoable, n);
+        });
     }
 }
