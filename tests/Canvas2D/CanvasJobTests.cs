@@ -455,9 +455,16 @@ public class CanvasJobTests
         ((VCallout)Add(c, 80, 10, 30, 20)).Text = "Hi";
         c.GetObjects()[2].Selected = true;
         c.GroupSelObjs();
+        Add(c, 10, 40, 20, 20, VObject.FillTypes.Zoom);
+        Add(c, 40, 40, 20, 20, VObject.FillTypes.Blur);
+        c.DrawObj = new VPolygon(c);                            // a triangle by mouse, one side curved
+        h.Down(5, 70); h.Move(6, 70); h.Move(50, 70); h.Up(50, 70);
+        h.Move(50, 78); h.Down(50, 78); h.Up(50, 78);
+        h.DoubleClick();
+        ((VPolygon)c.GetObjects().Last()).SetCurve(0, true);
         c.LoadNewImage(h.MakeImage("obj.png", 20, 10));
         string[] before = Texts(c);
-        Assert.Equal(3, before.Length);                         // a hidden rectangle, a group, an image
+        Assert.Equal(6, before.Length);                         // a hidden rectangle, a group, two fills, a curve, an image
         c.Save(h.PathOf("a.cv"));
         c.New();
         c.OpenImage(h.MakeImage("other.png", 50, 50));
