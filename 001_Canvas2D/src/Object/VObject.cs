@@ -121,9 +121,6 @@ namespace Canvas2D.Object
     /// </summary>
     public int ZOrder { get; set; }
     internal object Tag { get; set; }
-    /// <summary>
-    /// The object that this one stands in for while a replacement is previewed.
-    /// </summary>
     [NonSerialized] private VObject _replacedObj;
     /// <summary>
     /// The object that this style preview stands in for: the preview takes its place and its id.
