@@ -846,6 +846,13 @@ namespace Canvas2D
             {
                 ((VCallout)_selObj).Text = editBox.Text;
                 editBox.Hide();
+                // Under Mono the hidden box stays the active control and takes every focus given to
+                // the canvas; taken out and put back in front, it no longer does.
+                Controls.Remove(editBox);
+                Controls.Add(editBox);
+                Controls.SetChildIndex(editBox, 0);
+                if (ContainsFocus)
+                    Focus();
                 _selObj.AdjustSize(true);
                 ImageBox.Invalidate(Rectangle.Round(_selObj.GetObjBoundRectF(false)));
                 ImageBox.Update();

@@ -204,7 +204,6 @@ namespace Canvas2D
             foreach (var obj in _objs)
             {
                 obj.Canvas = this;
-                obj.Size = new SizeF(obj.Size.Width / _zoom, obj.Size.Height / _zoom);
                 obj.MaintainRatio = true;
                 obj.UpdateSize();
             }
@@ -216,9 +215,10 @@ namespace Canvas2D
                 foreach (var obj in item.Objs)
                 {
                     obj.Canvas = this;
-                    obj.Size = new SizeF(obj.Size.Width / _zoom, obj.Size.Height / _zoom);
                     obj.UpdateSize();
                 }
+            // New objects take ids after those in the file, its history included.
+            _lastObjId = MaxId(_objs.Concat(_objBuffers.Values.SelectMany(item => item.Objs)));
 
             _fileName = filePath;
             _action = Actions.None;
@@ -287,6 +287,7 @@ namespace Canvas2D
                         obj.Initialize();
                         UpdateContainer(obj);
                     }
+                    UpdateObjOrders(false);
 
                     if (_copiedObjs.Count > 0)
                         SelectedObj = _objs.Last.Value;

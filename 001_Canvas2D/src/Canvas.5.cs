@@ -400,10 +400,10 @@ namespace Canvas2D
             OnCanvasMouseUp(new CanvasEventArgs(_selObj, e));
 
             // A callout left with only whitespace has its text emptied, and the click handler runs
-            // as if the canvas had been clicked.
+            // as if the canvas had been clicked; not while its text is in the edit box.
             if (_selObj is VCallout) {
                 var cb = (VCallout)_selObj;
-                if (cb.Text.Trim() == "") {
+                if (cb.Text.Trim() == "" && !editBox.Visible) {
                     cb.Text = "";
                     Canvas_Click(sender, e);
                 }

@@ -228,6 +228,14 @@ namespace Canvas2D
             }
         }
 
+        /// <summary>
+        /// The largest id among objs and the objects of their groups; -1 when there is none.
+        /// </summary>
+        private static int MaxId(IEnumerable<VObject> objs)
+        {
+            return objs.Select(o => Math.Max(o.Id, o is VContainer con ? MaxId(con.GetObjs()) : -1)).DefaultIfEmpty(-1).Max();
+        }
+
         private VObject AddImage(PointF loc)
         {
             VImage img = new VImage(this, loc);

@@ -11,6 +11,8 @@ namespace Canvas2D
 {
 	public sealed partial class Canvas:UserControl
 	{
+		[DllImport("user32.dll")]
+		private static extern int SendMessage(IntPtr hWnd,int msg,bool wParam,int lParam);
 
 		protected void DeleteObj(int id)
 		{
@@ -95,7 +97,7 @@ namespace Canvas2D
 				ctl=this.Parent;
 			}
 
-			WinAPI.SendMessage(ctl.Handle,WinAPI.WM_SETREDRAW,enable,0);
+			SendMessage(ctl.Handle,11,enable,0);
 			// Only enabling with refresh repaints. Disabling never does.
 			if(enable)
 			{
@@ -399,6 +401,11 @@ namespace Canvas2D
 				}
 				VObject oldObj=node.Value;
 				wasSelected=oldObj.Selected;
+				// The replacement takes over the selection before the old object is disposed.
+				if(oldObj==_selObj)
+				{
+					SelectedObj=obj;
+				}
 				oldObj.VisibleInCanvas=false;
 				oldObj.Dispose();
 				_objs.Remove(node);
@@ -524,9 +531,9 @@ namespace Canvas2D
 				{
 					if(conNode!=null)
 					{
-						// Every child is added directly after the container node, so the last
-						// child ends up nearest it.
-						LinkedListNode<VObject> node=_objs.AddAfter(conNode,child);
+						// Each child is added after the one before it, so the children keep their
+						// order.
+						conNode=_objs.AddAfter(conNode,child);
 						child.Selected=true;
 					}
 					else
@@ -544,6 +551,7 @@ namespace Canvas2D
 				{
 					DeleteObj(container.Id);
 				}
+				container.Selected=false;
 				UpdateSelObj(container);
 			}
 			return objs;

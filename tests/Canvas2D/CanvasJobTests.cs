@@ -59,17 +59,18 @@ public class CanvasJobTests
         c.Save(h.PathOf("a.cv"));
         Assert.Equal(1, saved);
 
-        c.New();
-        Assert.Empty(c.GetObjects());
+        using var started = new Host();     // a program just started opens it
+        c = started.Canvas;
         c.Open(h.PathOf("a.cv"));
 
         Assert.Equal(new Size(200, 100), c.ImageBox.Size);
-        Is(Color.Black, Px(h, 1, 50));      // the border effect
-        Is(Color.Red, Px(h, 10, 10));
-        Is(Color.White, Px(h, 150, 50));    // the object's brush
-        Is(Color.Lime, Px(h, 120, 50));     // and pen
+        Is(Color.Black, Px(started, 1, 50));      // the border effect
+        Is(Color.Red, Px(started, 10, 10));
+        Is(Color.White, Px(started, 150, 50));    // the object's brush
+        Is(Color.Lime, Px(started, 120, 50));     // and pen
         c.Undo();                           // the history came back too
         Assert.Equal(new PointF(20, 20), c.GetObjects()[0].Location);
+        Assert.NotEqual(r.Id, Add(c, 150, 20, 20, 20).Id);   // ids stay unique
     }
 
     [Fact]
@@ -468,10 +469,11 @@ public class CanvasJobTests
         c.Save(h.PathOf("a.cv"));
         c.New();
         c.OpenImage(h.MakeImage("other.png", 50, 50));
+        c.ZoomRatio = 2;                                        // objects keep their size at any zoom
         c.Open(h.PathOf("a.cv"));
         Assert.Equal(before, Texts(c));
         Assert.Equal(new Size(120, 80), c.Image.Size);
-        Assert.Equal(new Size(120, 80), c.ImageBox.Size);
+        Assert.Equal(new Size(240, 160), c.ImageBox.Size);
         Assert.Equal(new SizeF(150, 150), dpi.GetValue(c));
     }
 

@@ -158,9 +158,10 @@ namespace Tests.Canvas2D
             c.FinishEditText();
             Assert.False(box.Visible);
             Assert.Equal("Hello", co.Text);
-            // A double-click on it opens the editor with its text; a long text makes it taller.
+            // A double-click on it (down, up, down, double-click, up) opens the editor with its
+            // text; a long text makes it taller.
             Click(h, 150, 120);
-            h.DoubleClick();
+            h.Down(150, 120); h.DoubleClick(); h.Up(150, 120);
             Assert.True(box.Visible);
             Assert.Equal("Hello", box.Text);
             box.Text = string.Join(" ", Enumerable.Repeat("word", 30));
@@ -170,6 +171,9 @@ namespace Tests.Canvas2D
             Assert.True(co.RectFrame.Height > height);
             Assert.Equal(2, started);
             Assert.Equal(2, ended);
+            // Once the edit ends, the canvas takes the keys again.
+            Click(h, 150, 120);
+            Assert.True(h.Key(Keys.Right));
         });
 
         [Fact]
@@ -305,6 +309,7 @@ namespace Tests.Canvas2D
             Near(R(70, 70, 60, 40), objs[2].RectFrame);
             Near(R(90, 90, 60, 40), objs[3].RectFrame);
             Assert.Equal(4, objs.Select(o => o.Id).Distinct().Count());
+            Assert.Equal(new[] { 0, 1, 2, 3 }, objs.Select(o => o.ZOrder));
             Assert.Equal(new[] { objs[3] }, Sel(c));
             c.Cut();
             Assert.Equal(new[] { a, b, objs[2] }, c.GetObjects());
@@ -332,8 +337,12 @@ namespace Tests.Canvas2D
             h.Drag(70, 70, 80, 75);
             Near(R(60, 55, 60, 40), a.RectFrame);
             Near(R(210, 105, 60, 40), b.RectFrame);
-            Assert.Equal(new[] { a, b }, c.UngroupSelObjs().OrderBy(o => o.Id));
-            Assert.Equal(new[] { a, b, d }, c.GetObjects().OrderBy(o => o.Id));
+            VObject selected = null;
+            c.SelectedObjChanged += (s, e) => selected = e.Objects.Single();
+            Assert.Equal(new[] { a, b }, c.UngroupSelObjs());
+            Assert.Equal(new[] { d, a, b }, c.GetObjects());
+            Assert.Same(a, selected);
+            Assert.Equal(new[] { a, b }, Sel(c));
             Near(R(60, 55, 60, 40), a.RectFrame);
         });
 
@@ -349,9 +358,11 @@ namespace Tests.Canvas2D
             c.AddUndoRedo(new[] { a, b });
             c.Undo();
             Near(R(50, 50, 60, 40), c.GetObjects()[0].RectFrame);
+            Click(h, 400, 300);                                 // clears the selection Undo put back
             c.Redo();
             Near(R(50, 51, 60, 40), c.GetObjects()[0].RectFrame);
             Assert.False(c.CanRedo());
+            c.SelectAllObj();
             c.GroupSelObjs();
             var con = c.GetObjects().Single();
             c.AddUndoRedo(new[] { con }, Canvas.UndoRedoType.Group);

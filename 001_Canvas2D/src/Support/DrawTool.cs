@@ -1,3 +1,5 @@
+// The polygon's curve cursor (FCursors), and a stand-in for its art: Resources.curve1 is a blank
+// placeholder for the curve mark, which these sources do not hold.
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
