@@ -257,12 +257,13 @@ namespace Canvas2D {
         #region ResizePicBox
         private void PicBox_ResizeStart(object sender, System.Windows.Forms.MouseEventArgs e) {
             _action = Actions.ResizePicBox;
-            _oldLoc = e.Location;
+            _oldLoc = ((System.Windows.Forms.Control)sender).PointToScreen(e.Location);
         }
 
         private void PicBox_ResizeMove(object sender, System.Windows.Forms.MouseEventArgs e) {
             if(_action == Actions.ResizePicBox) {
-                System.Drawing.Point location = e.Location;
+                // On the screen, since a top or left handle does not travel with the cursor.
+                System.Drawing.Point location = ((System.Windows.Forms.Control)sender).PointToScreen(e.Location);
                 System.Drawing.Size delta = System.Drawing.Size.Round(new System.Drawing.SizeF(location) - new System.Drawing.SizeF(_oldLoc));
                 HandlePos handle = GetHandlePos(sender as System.Windows.Forms.Panel);
                 System.Drawing.Size newSize;
@@ -298,6 +299,7 @@ namespace Canvas2D {
                 case HandlePos.TopCenter: break;
                 }
                 _backImagePos = _backImagePos + delta;
+                _oldLoc = location;
                 EnableRedraw(false);
                 ResizePictureBox(newSize);
                 switch(handle) {

@@ -640,6 +640,10 @@ namespace Canvas2D
             // resizes do not accumulate rounding. Example: an original X of 100 with a factor of
             // 1.5 gives 150.
             var loc = obj.GetOriginalLocation();
+            // The canvas takes the background's new size only afterwards, so its edge does not
+            // hold the object back meanwhile.
+            bool confined = obj.Confined;
+            obj.Confined = false;
             obj.Size = new SizeF(loc.Width * widthFactor, loc.Height * heightFactor);
             obj.Location = new PointF(loc.X * widthFactor, loc.Y * heightFactor);
             // The 2D points are rebuilt after the size and location change, and the 4D points
@@ -647,6 +651,7 @@ namespace Canvas2D
             obj.Set2dPoints();
             obj.IsDirty = true;
             obj.Set4dPoints();
+            obj.Confined = confined;
         }
 
         /// <summary>

@@ -47,7 +47,7 @@ namespace Canvas2D
 
         /// <summary>
         /// The template that a drag with the active tool draws: _newObj for the Object tool,
-        /// _newAreaObj for SelectMultiArea. The other tools have none.
+        /// _newAreaObj for SelectMultiArea, styled as an area frame. The other tools have none.
         /// </summary>
         public VObject DrawObj
         {
@@ -57,7 +57,11 @@ namespace Canvas2D
                 if (_activeTool == Tools.Object)
                     _newObj = value;
                 else if (_activeTool == Tools.SelectMultiArea)
+                {
                     _newAreaObj = value;
+                    if (value != null)
+                        InitSelAreaObj(value);
+                }
             }
         }
 
@@ -146,19 +150,28 @@ namespace Canvas2D
         }
 
         /// <summary>
-        /// Effects never resize the canvas: it keeps the size the image was opened or sized at.
+        /// Whether the canvas takes the size of the background that ImageEffects.Apply puts up
+        /// (Image): a canvas that fits the background shown now follows it when the shown canvas
+        /// has another size, so a shadow shows whole and RestoreEffect gives the size back. A
+        /// canvas sized apart from its background keeps its size. The background then gets the
+        /// canvas's resolution, which ApplyBackImage takes from it.
         /// </summary>
         internal bool GetAutoCrop()
         {
-            return false;
+            Size shown = Size.Round(new SizeF(ImageBox.Width / _zoom, ImageBox.Height / _zoom));
+            bool crop = _backImage != null && _orgCanvasSize == Size.Truncate(BackImageBounds.Size)
+                && new Size((int)(Image.Width * _backImageSizePct.Width), (int)(Image.Height * _backImageSizePct.Height)) != shown;
+            if (crop)
+                Image.SetDpi(_imageDPI);
+            return crop;
         }
 
         /// <summary>
-        /// A background put back keeps the canvas size, like the effects (GetAutoCrop).
+        /// The background that RestoreEffect puts back keeps the canvas size that Apply gave it.
         /// </summary>
         private bool KeepCurSizePct()
         {
-            return GetAutoCrop();
+            return false;
         }
 
         private void ClearCopiedObjs()
@@ -284,6 +297,7 @@ namespace Canvas2D
             DeleteAllAreaObj();
             ClearReplaceObjs();
             _selAreaObj.Visible = false;
+            _selAreaObj.CreateAt(PointF.Empty);
             General.Dispose(ref _backImage);
             General.Dispose(ref _orgBackImage);
             _backImagePos = Point.Empty;

@@ -121,13 +121,17 @@ public class CanvasJobTests
             .Invoke(c, new object[] { new MouseEventArgs(MouseButtons.Left, 1, x, y, 0) });
     }
 
-    // Drags the picture-box handle whose Tag is tag by (dx, dy).
+    // Drags the picture-box handle whose Tag is tag by (dx, dy) on the screen, in two steps; each
+    // mouse event is in the coordinates of the handle where it is then.
     private static void DragHandle(Canvas c, int tag, int dx, int dy)
     {
         Panel p = c.Controls.OfType<Panel>().Single(x => (int)x.Tag == tag);
+        Point start = p.PointToScreen(new Point(3, 3));
         Raise(p, "OnMouseDown", 3, 3);
-        Raise(p, "OnMouseMove", 3 + dx, 3 + dy);
-        Raise(p, "OnMouseUp", 3 + dx, 3 + dy);
+        foreach (Point at in new[] { new Point(start.X + dx / 2, start.Y + dy / 2), new Point(start.X + dx, start.Y + dy) }.Select(p.PointToClient))
+            Raise(p, "OnMouseMove", at.X, at.Y);
+        Point end = p.PointToClient(new Point(start.X + dx, start.Y + dy));
+        Raise(p, "OnMouseUp", end.X, end.Y);
     }
 
     [Fact]
@@ -135,14 +139,14 @@ public class CanvasJobTests
     {
         using var h = Opened();
         var c = h.Canvas;
-        var o = Add(c, 20, 20, 40, 20);
+        var o = Add(c, 120, 20, 40, 20);
         c.ResizePictureBox(new Size(300, 150));
         Assert.Equal(new Size(300, 150), h.Snapshot().Size);
         Is(c.ImageBox.BackColor, Px(h, 250, 120));     // outside the image
         c.ResizeBackImage(400, 200, Canvas.ResizeType.Both, true);
         Assert.Equal(new Size(400, 200), c.ImageBox.Size);
         Is(Color.Blue, Px(h, 390, 190));
-        Assert.Equal(new RectangleF(40, 40, 80, 40), ((VRectFrame)o).RectFrame);
+        Assert.Equal(new RectangleF(240, 40, 80, 40), ((VRectFrame)o).RectFrame);   // past the old canvas
         DragHandle(c, 7, 30, 20);                       // bottom-right
         Assert.Equal(new Size(430, 220), c.ImageBox.Size);
         DragHandle(c, 0, -10, -10);                     // top-left: the image keeps its place
@@ -234,6 +238,7 @@ public class CanvasJobTests
         Assert.True(areas.IsVisible(30, 20));
         Assert.True(areas.IsVisible(110, 50));
         Assert.False(areas.IsVisible(70, 40));
+        Assert.False(areas.IsVisible(27, 50));          // the frames have no callout pointer
     }
 
     private static EdgeEffect Edge<T>(ImageEffects fx, EdgeEffect.Edge edges, float size = 8)
@@ -261,7 +266,8 @@ public class CanvasJobTests
         c.ReplaceEffect(fx, false);
         using (var b = h.Snapshot())
         {
-            Assert.True(Count(b, Color.White, -1, 4, 20, 180) > 20);   // teeth along the top
+            // Teeth along the top, wide at the edge and pointed inwards all along it.
+            Assert.True(Count(b, Color.White, -1, 1, 100, 180) > 50 && Count(b, Color.White, -1, 6, 100, 180) < 25);
             Assert.True(Count(b, back, 197, -1, 20, 80) > 5);          // torn off on the right
             Assert.InRange(b.GetPixel(50, 98).G, 100, 250);            // faded at the bottom
             Is(Color.Red, b.GetPixel(0, 50));                           // left untouched
@@ -290,7 +296,7 @@ public class CanvasJobTests
     {
         using var h = Opened();
         var c = h.Canvas;
-        c.ResizePictureBox(new Size(240, 140));
+        Color back = c.ImageBox.BackColor;
         var fx = new ImageEffects(c);
         var shadow = (ShadowEffect)fx.Get<ShadowEffect>();
         shadow.Size = 1;
@@ -298,17 +304,25 @@ public class CanvasJobTests
         shadow.Distance = 10;                                   // (7, 7) to the bottom right
         shadow.Angle = 45;
         shadow.Blur = 2;
-        c.ReplaceEffect(fx, true);
+        // A canvas that fits its background grows with the shadow, and RestoreEffect shrinks it back.
+        c.ReplaceEffect(fx, false);
+        Assert.Equal(new Size(209, 109), c.ImageBox.Size);
         using (var b = h.Snapshot())
         {
-            Color back = c.ImageBox.BackColor;
             Is(Color.Red, b.GetPixel(5, 5));
             Is(Color.Blue, b.GetPixel(199, 99));
             foreach (var p in new[] { b.GetPixel(202, 50), b.GetPixel(100, 102), b.GetPixel(202, 102) })
                 Assert.InRange(p.R, back.R / 2 - 3, back.R / 2 + 3);   // half-transparent black
-            Is(back, b.GetPixel(220, 50));
             Is(back, b.GetPixel(2, 105));
         }
+        c.RestoreEffect();
+        Assert.Equal(new Size(200, 100), h.Snapshot().Size);
+        // A canvas sized apart from its background keeps its size.
+        c.ResizePictureBox(new Size(240, 140));
+        c.ReplaceEffect(fx, true);
+        Assert.Equal(new Size(240, 140), c.ImageBox.Size);
+        Assert.InRange(Px(h, 202, 50).R, back.R / 2 - 3, back.R / 2 + 3);
+        Is(back, Px(h, 220, 50));
     }
 
     [Fact]
@@ -419,10 +433,13 @@ public class CanvasJobTests
         c.Tool = Canvas.Tools.SelectMultiArea;
         c.DrawObj = new VRectangle(c);
         h.Drag(100, 20, 150, 60);
+        c.Tool = Canvas.Tools.SelectArea;
+        h.Drag(20, 60, 60, 90);
         c.Tool = Canvas.Tools.Object;
         c.New();
         Assert.Empty(c.GetObjects());
         Assert.Empty(c.GetSelObjects());
+        Assert.Equal(RectangleF.Empty, Bounds(c.GetSelectedAreas()));
         Assert.False(c.CanUndo());
         Is(c.ImageBox.BackColor, Px(h, 10, 10));
     }

@@ -87,7 +87,7 @@ namespace Canvas2D.Effect {
 				wPt = wPt + incSize;
 				incSize = new SizeF(incSize.Width * fctSize.Width, incSize.Height * fctSize.Height);
 			}
-			points[ixp++] = wPt + incSize;
+			points[ixp++] = wPt;
 			var path = PoolPath.Extract();
 			path.AddPolygon(points);
 			return path;

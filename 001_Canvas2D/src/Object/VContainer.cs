@@ -37,6 +37,15 @@ namespace Canvas2D.Object
       }
     }
 
+    internal override bool Confined
+    {
+      set
+      {
+        base.Confined = value;
+        foreach (VObject obj in _objs) obj.Confined = value;
+      }
+    }
+
     internal void SetObjs(VObject[] objs)
     {
       _objs.Clear();

@@ -128,6 +128,10 @@ namespace Canvas2D.Object
     internal VObject ReplacedObj { get { return _replacedObj; } set { _replacedObj = value; if (value != null) { CopyGeometry(value); Id = value.Id; } } }
 
     internal virtual Canvas Canvas { get { return _canvas; } set { _canvas = value; } }
+    /// <summary>
+    /// Moves and handle drags are kept inside the canvas; a group passes this on to its objects.
+    /// </summary>
+    internal virtual bool Confined { get { return _confined; } set { _confined = value; } }
     protected List<ControlPoint> CPs { get { return _cps; } }
 
     public bool Selected { get { return _selected; } set { if (_selected != value) { _selected = value; Invalidate(); } } }
