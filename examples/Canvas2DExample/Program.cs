@@ -30,12 +30,15 @@ class ExampleForm : Form
         AddButton(bar, "Export PNG", () => AskPath(new SaveFileDialog { Filter = "PNG|*.png" }, p => _canvas.SaveToImage(p, ImageFormat.Png)));
         // The host ends an in-place text edit when the selection moves on.
         _canvas.BeforeSelectedObjChanged += (s, e) => _canvas.FinishEditText();
-        // The host records a step for each drawing, move, resize and text edit, for Undo and Redo.
-        CanvasEventHandler record = (s, e) => _canvas.AddUndoRedo(e.Objects);
+        // The host records a step for each drawing, move, resize and text edit, for Undo and Redo;
+        // none while the edit box holds a callout's text.
+        bool editing = false;
+        CanvasEventHandler record = (s, e) => { if (!editing) _canvas.AddUndoRedo(e.Objects); };
+        _canvas.TextEditStarted += (s, e) => editing = true;
+        _canvas.TextEditEnded += (s, e) => { editing = false; record(s, e); };
         _canvas.NewObjectAdded += record;
         _canvas.SelectedObjMoved += record;
         _canvas.SelectedObjResized += record;
-        _canvas.TextEditEnded += record;
         Controls.Add(_canvas);
         Controls.Add(bar);
         if (imagePath != null) _canvas.OpenImage(imagePath);

@@ -69,8 +69,8 @@ namespace Canvas2D.Effect {
 
 		// PointF[] { startPos, startPos + incSize[0], ..., startPos + incSize[n] }
 		protected static GraphicsPath GetPath(int nTriangle, PointF startPos, SizeF incSize, Size fctSize) {
-			// Holds the start point, 2n+1 zigzag points and one final point, so 4 teeth give 11
-			// points.
+			// Holds the start point, 2n+1 zigzag points and one final point on the edge line, so 4
+			// teeth give 11 points and the path closes along the edge.
 			var points = new PointF[3 + 2 * nTriangle];
 			int ixp = 0;
 			points[ixp++] = startPos;
