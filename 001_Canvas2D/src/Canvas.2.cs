@@ -356,16 +356,18 @@ namespace Canvas2D
 
                             for (Int32 i = rect.Y + 1; i < rect.Bottom; i++)
                             {
+                                // The window slides on rows outside the image too, as the row
+                                // pass's does on columns; only rows inside it are stored.
+                                Int32 pos1 = Calc.Limit(start, 0, h);
+                                Int32 pos2 = Calc.Limit(end, 0, h);
+
+                                totalR = totalR + R[j, pos2] - R[j, pos1];
+                                totalG = totalG + G[j, pos2] - G[j, pos1];
+                                totalB = totalB + B[j, pos2] - B[j, pos1];
+                                totalA = totalA + A[j, pos2] - A[j, pos1];
+
                                 if (i >= 0 && i <= h)
                                 {
-                                    Int32 pos1 = Calc.Limit(start, 0, h);
-                                    Int32 pos2 = Calc.Limit(end, 0, h);
-
-                                    totalR = totalR + R[j, pos2] - R[j, pos1];
-                                    totalG = totalG + G[j, pos2] - G[j, pos1];
-                                    totalB = totalB + B[j, pos2] - B[j, pos1];
-                                    totalA = totalA + A[j, pos2] - A[j, pos1];
-
                                     ptBuff = copy.GetPoint(j - rect.X, i - rect.Y);
                                     *ptBuff = (byte)(totalR / divisor);
                                     *(ptBuff + 1) = (byte)(totalG / divisor);
@@ -599,11 +601,12 @@ namespace Canvas2D
         public void BringObjForward(VObject[] objs)
         {
             // Walking front to back means an object moved forward never passes another selected
-            // object still to be moved, so their relative order holds. Reverse() buffers a copy,
-            // so reordering during the loop is allowed.
+            // object still to be moved, and one right behind a selected object that stayed stays
+            // too, so their relative order holds. Reverse() buffers a copy, so reordering during
+            // the loop is allowed.
             foreach (VObject obj in GetActiveObjs().Reverse())
             {
-                if (objs.Contains(obj))
+                if (objs.Contains(obj) && !objs.Contains(_objs.Find(obj)?.Next?.Value))
                 {
                     BringObjForward(obj);
                 }

@@ -160,6 +160,7 @@ namespace Canvas2D
             CommitAction();
             IFormatter formatter = new BinaryFormatter();
             formatter.SurrogateSelector = CreateSurrogateSelector();
+            formatter.Binder = new Internal.CanvasFileBinder((SurrogateSelector)formatter.SurrogateSelector);
 
             FileStream file = File.OpenRead(filePath);
             try
@@ -561,10 +562,10 @@ namespace Canvas2D
                 IFormatter formatter = new BinaryFormatter();
                 formatter.SurrogateSelector = CreateSurrogateSelector();
 
-                FileStream file =
-                    new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None);
+                FileStream file = null;
                 try
                 {
+                    file = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None);
                     formatter.Serialize(file, _fileVersion);
                     formatter.Serialize(file, _imageDPI);
                     formatter.Serialize(file, _isSaveOrgImageOnly);
@@ -586,10 +587,9 @@ namespace Canvas2D
                 finally
                 {
                     file?.Dispose();
+                    _isSaving = false;
                 }
 
-
-                _isSaving = false;
                 OnSaved(new CanvasEventArgs(GetObjects()));
             }
         }
@@ -607,38 +607,44 @@ namespace Canvas2D
 
                 int width = (int)(ImageBox.Width / _zoom);
                 int height = (int)(ImageBox.Height / _zoom);
-                using (Bitmap bmp = new Bitmap(width, height))
-                using (Graphics g2 = Graphics.FromImage(bmp))
+                try
                 {
-                    g2.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
-                    g2.CompositingQuality = CompositingQuality.HighQuality;
-                    g2.SmoothingMode = SmoothingMode.HighQuality;
-
-                    // Change drawmode
-                    var saveDrawMode = _drawMode;
-                    _drawMode = DrawModes.SaveImage;
-
-                    g2.Clear(ImageBox.BackColor);
-                    if (_backImage != null)
+                    using (Bitmap bmp = new Bitmap(width, height))
+                    using (Graphics g2 = Graphics.FromImage(bmp))
                     {
-                        g2.DrawImage(_backImage, _backImagePos.X, _backImagePos.Y, _backImage.Width * _backImageSizePct.Width, _backImage.Height * _backImageSizePct.Height);
-                    }
-                    foreach (var obj in _objs)
-                    {
-                        obj.Draw(g2);
-                    }
+                        g2.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
+                        g2.CompositingQuality = CompositingQuality.HighQuality;
+                        g2.SmoothingMode = SmoothingMode.HighQuality;
 
-                    // Set drawmode back
-                    _drawMode = saveDrawMode;
+                        // Change drawmode
+                        var saveDrawMode = _drawMode;
+                        _drawMode = DrawModes.SaveImage;
 
-                    // Set dpi and save
-                    var origDpi = new SizeF(bmp.HorizontalResolution, bmp.VerticalResolution);
-                    bmp.SetDpi(_imageDPI);
-                    bmp.Save(filePath, imageFormat);
-                    bmp.SetDpi(origDpi);
+                        g2.Clear(ImageBox.BackColor);
+                        if (_backImage != null)
+                        {
+                            g2.DrawImage(_backImage, _backImagePos.X, _backImagePos.Y, _backImage.Width * _backImageSizePct.Width, _backImage.Height * _backImageSizePct.Height);
+                        }
+                        foreach (var obj in _objs)
+                        {
+                            obj.Draw(g2);
+                        }
+
+                        // Set drawmode back
+                        _drawMode = saveDrawMode;
+
+                        // Set dpi and save
+                        var origDpi = new SizeF(bmp.HorizontalResolution, bmp.VerticalResolution);
+                        bmp.SetDpi(_imageDPI);
+                        bmp.Save(filePath, imageFormat);
+                        bmp.SetDpi(origDpi);
+                    }
+                }
+                finally
+                {
+                    _isSaving = false;
                 }
 
-                _isSaving = false;
                 OnSaved(new CanvasEventArgs(GetObjects()));
             }
         }
@@ -697,7 +703,7 @@ namespace Canvas2D
         {
             var objNodes = new LinkedList<VObject>(this.GetObjects());
             foreach (var item in objNodes)
-                if (objs.Contains(item))
+                if (objs.Contains(item) && !objs.Contains(_objs.Find(item)?.Previous?.Value))
                     SendObjBackward(item);
         }
         /// <summary>

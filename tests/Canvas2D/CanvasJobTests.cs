@@ -1,9 +1,13 @@
 using System;
+using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Windows.Forms;
 using Canvas2D;
 using Canvas2D.Effect;
@@ -56,6 +60,7 @@ public class CanvasJobTests
         c.ReplaceEffect(fx, true);
         int saved = 0;
         c.Saved += (s, e) => saved++;
+        Assert.Throws<ArgumentException>(() => c.Save());     // no file name yet; a later save still runs
         c.Save(h.PathOf("a.cv"));
         Assert.Equal(1, saved);
 
@@ -71,6 +76,10 @@ public class CanvasJobTests
         c.Undo();                           // the history came back too
         Assert.Equal(new PointF(20, 20), c.GetObjects()[0].Location);
         Assert.NotEqual(r.Id, Add(c, 150, 20, 20, 20).Id);   // ids stay unique
+        // A file holding a type that no canvas file holds is refused.
+        using (var f = File.Create(h.PathOf("other.cv")))
+            new BinaryFormatter().Serialize(f, new Hashtable());
+        Assert.Throws<SerializationException>(() => c.Open(h.PathOf("other.cv")));
     }
 
     [Fact]
@@ -79,7 +88,8 @@ public class CanvasJobTests
         using var h = Opened();
         var c = h.Canvas;
         var obj = Add(c, 20, 20, 60, 40);
-        c.SaveToImage(h.PathOf("out.png"), ImageFormat.Png);
+        Assert.ThrowsAny<Exception>(() => c.SaveToImage(h.PathOf("none/out.png"), ImageFormat.Png));
+        c.SaveToImage(h.PathOf("out.png"), ImageFormat.Png);     // a failed export blocks no later one
         using (var file = new Bitmap(h.PathOf("out.png")))
         {
             Assert.Equal(new Size(200, 100), file.Size);
@@ -345,6 +355,13 @@ public class CanvasJobTests
                 for (int x = 0; x < 7; x++)
                     Is(b.GetPixel(x + 2, y + 2), part.GetPixel(x, y));
         }
+        // A rect reaching above the image blurs the rows in it as the whole image's rect does.
+        dot.SetPixel(5, 0, Color.White);
+        using (var b = Canvas.ShadowBlur(dot, 4, new Rectangle(0, 0, 11, 11)))
+        using (var above = Canvas.ShadowBlur(dot, 4, new Rectangle(0, -3, 11, 14)))
+            for (int y = 0; y < 11; y++)
+                for (int x = 0; x < 11; x++)
+                    Is(b.GetPixel(x, y), above.GetPixel(x, y + 3));
         using (var faded = (Bitmap)Canvas.GradientTransparancy(plain, 100))
         {
             Assert.Equal(new byte[] { 255, 141, 0 }, new[] { 0, 4, 9 }.Select(y => faded.GetPixel(3, y).A));

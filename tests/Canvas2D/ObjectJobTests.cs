@@ -261,6 +261,13 @@ namespace Tests.Canvas2D
             Assert.Equal(new[] { b, d, a }, c.GetObjects());
             Assert.Equal(6, events);
             Assert.True(c.IsObjFront(a) && c.IsObjBack(b) && c.IsObjBehind(d, a));
+            // A selected object held by another that can't move keeps its place behind it.
+            c.BringObjForward(new[] { d, a });
+            Assert.Equal(new[] { b, d, a }, c.GetObjects());
+            c.BringObjForward(new[] { b, a });
+            Assert.Equal(new[] { d, b, a }, c.GetObjects());
+            c.SendObjBackward(new[] { d, b });
+            Assert.Equal(new[] { d, b, a }, c.GetObjects());
             // The front one is drawn last and wins the click.
             Click(h, 95, 75);
             Assert.Equal(new[] { a }, Sel(c));
@@ -397,6 +404,13 @@ namespace Tests.Canvas2D
             h.Drag(30, 70, 0, 70);
             Near(R(0, 50, 60, 40), b.RectFrame);
             Near(R(195, 50, 60, 40), a.RectFrame);
+            // A frame wider than the canvas is held at its left edge.
+            var wide = Rect(c, 0, 200, 200);
+            c.ResizePictureBox(new Size(150, 300), Canvas.ResizeType.Both, false);
+            c.ClearSelected();
+            Click(h, 20, 210);
+            Assert.True(h.Key(Keys.Right));
+            Near(R(0, 200, 200, 40), wide.RectFrame);
         });
 
         // Handles: 0 top-left, 1 top-middle, 2 top-right, 3 middle-left, 4 middle-right, 5 bottom-left,

@@ -432,12 +432,11 @@ namespace Canvas2D.Object
           Rectangle r = _canvas.ImageBox.ClientRectangle;
           r.Width = (int)(r.Width / _canvas.ZoomRatio);
           r.Height = (int)(r.Height / _canvas.ZoomRatio);
-          // Each axis clamps one side only. A frame wider than the area is held at the left edge,
-          // and a taller one at the top.
+          // A frame wider than the area is held at the left edge, and a taller one at the top.
           if (this.CPs[CPRect.TopLeft].Loc.X + offset.Width < r.Left) offset.Width = r.Left - this.CPs[CPRect.TopLeft].Loc.X;
-          else if (this.CPs[CPRect.BottomRight].Loc.X + offset.Width > r.Right) offset.Width = r.Right - this.CPs[CPRect.BottomRight].Loc.X;
+          else if (this.CPs[CPRect.BottomRight].Loc.X + offset.Width > r.Right) offset.Width = Math.Max(r.Right - this.CPs[CPRect.BottomRight].Loc.X, r.Left - this.CPs[CPRect.TopLeft].Loc.X);
           if (this.CPs[CPRect.TopLeft].Loc.Y + offset.Height < r.Top) offset.Height = r.Top - this.CPs[CPRect.TopLeft].Loc.Y;
-          else if (this.CPs[CPRect.BottomRight].Loc.Y + offset.Height > r.Bottom) offset.Height = r.Bottom - this.CPs[CPRect.BottomRight].Loc.Y;
+          else if (this.CPs[CPRect.BottomRight].Loc.Y + offset.Height > r.Bottom) offset.Height = Math.Max(r.Bottom - this.CPs[CPRect.BottomRight].Loc.Y, r.Top - this.CPs[CPRect.TopLeft].Loc.Y);
         }
       }
       for (int i = 0; i < this.CPs.Count; i++)
