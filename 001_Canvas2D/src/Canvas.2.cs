@@ -381,6 +381,8 @@ namespace Canvas2D
                     }
                 }
             }
+            if (src != img)
+                src.Dispose();
             return bmp;
         }
 
@@ -557,17 +559,15 @@ namespace Canvas2D
                     buffer.IxActive = buffer.Objs.Count - 1;
                 }
 
-                // Copies the current z-order onto each active snapshot. A canvas object with no
-                // buffer makes the dictionary indexer throw, which ends this pass early. The
-                // change event is still raised.
+                // Copies the current z-order onto each active snapshot; a canvas object with no
+                // buffer is passed over. The change event is still raised.
                 try
                 {
                     LinkedListNode<VObject> next;
                     for (LinkedListNode<VObject> node = _objs.First; node != null; node = next)
                     {
                         VObject obj = node.Value;
-                        ObjBuffer buffer = _objBuffers[obj.Id];
-                        if (buffer.IxActive >= 0)
+                        if (_objBuffers.TryGetValue(obj.Id, out ObjBuffer buffer) && buffer.IxActive >= 0)
                         {
                             buffer.Objs[buffer.IxActive].ZOrder = obj.ZOrder;
                         }

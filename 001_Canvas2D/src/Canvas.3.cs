@@ -129,14 +129,18 @@ namespace Canvas2D
 
             if (imagePath != "")
             {
+                VImage img = null;
                 try
                 {
                     SelectedObj = AddImage(point);
-                    var img = _selObj as VImage;
+                    img = _selObj as VImage;
                     img.LoadImage(imagePath);
                 }
                 catch
                 {
+                    // The image object that could not load its image goes again.
+                    if (img != null)
+                        DeleteObj(img);
                     var result = MessageBox.Show(this, $"Could not load the selected image from '{imagePath}'. " +
                         $"Verify that you have the proper permissions and that the file exists.",
                         @"Could not Load the Image", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -384,6 +388,7 @@ namespace Canvas2D
                 BeginImageEffectDrag();
 
             _replacedEffect = commit ? null : (ImageEffects)_imageEffect.Clone();
+            Utilities.DisposeImage(_replacedBackImage);
             if (_backImage != null)
                 _replacedBackImage = (Image)_backImage.Clone();
             _imageEffect = (ImageEffects)effect.Clone();
@@ -524,10 +529,12 @@ namespace Canvas2D
                     _imageEffect.Canvas = this;
                     _imageEffect.Apply();
 
+                    // The backup itself becomes the background; the one Apply made goes.
+                    Utilities.DisposeImage(_backImage);
                     if (refresh)
-                        SetBackImage((Image)_replacedBackImage.Clone(), KeepCurSizePct());
+                        SetBackImage(_replacedBackImage, KeepCurSizePct());
                     else
-                        _backImage = (Image)_replacedBackImage.Clone();
+                        _backImage = _replacedBackImage;
 
                     _replacedEffect = null;
                     _replacedBackImage = null;

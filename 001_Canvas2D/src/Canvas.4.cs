@@ -168,7 +168,8 @@ namespace Canvas2D {
             bool hasImage = imageStream.Length > 0L;
             if(hasImage) {
                 image?.Dispose();
-                image = new System.Drawing.Bitmap(System.Drawing.Image.FromStream(imageStream, true, true));
+                using(System.Drawing.Image decoded = System.Drawing.Image.FromStream(imageStream, true, true))
+                    image = new System.Drawing.Bitmap(decoded);
                 imageStream.Close();
             }
             return hasImage;
@@ -341,7 +342,9 @@ namespace Canvas2D {
                         bounds.Inflate(inflateX, -strokeY.Height);
                         bounds.Size = bounds.Size - new System.Drawing.SizeF(1, 1);
                         bounds = RectangleToClient(ImageBox.RectangleToScreen(System.Drawing.Rectangle.Round(ScaleRectangle(bounds))));
+                        System.Drawing.Font oldFont = editBox.Font;
                         editBox.Font = new System.Drawing.Font(callout.Font.Name, callout.Font.Size * _zoom * 0.75f, callout.Font.Style | System.Drawing.FontStyle.Bold, callout.Font.Unit, callout.Font.GdiCharSet, callout.Font.GdiVerticalFont);
+                        oldFont.Dispose();
                         editBox.Location = System.Drawing.Point.Round(bounds.Location);
                         editBox.Size = System.Drawing.Size.Round(bounds.Size);
                         switch(callout.Alignment) {

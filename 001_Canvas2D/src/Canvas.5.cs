@@ -85,7 +85,7 @@ namespace Canvas2D
                     // Check all objects, determine selected objects or not.
                     bool bChanged = false;
                     foreach (VObject o in GetActiveObjs()) {
-                        Region reg = o.GetRegion();
+                        using Region reg = o.GetRegion();
                         reg.Intersect(_selRectF);
 
                         if (reg.IsEmpty(_gCanvas)) {
@@ -362,7 +362,10 @@ namespace Canvas2D
                     OnSelectedObjMoved(new CanvasEventArgs(SelObjs, e));
                     break;
                 case Actions.Pan:
+                    // The cursor replaced is the one the press made.
+                    Cursor grab = ImageBox.Cursor;
                     ImageBox.Cursor = new Cursor(GetType(), Internal.ResourceStrings.Get(2542));
+                    grab.Dispose();
                     break;
                 case Actions.ResizeObject:
                     _selObj.ProcessOtherProcs(false);
@@ -454,7 +457,7 @@ namespace Canvas2D
             // Objects are stored in unzoomed canvas coordinates and drawn through a zoom scale
             // transform. The graphics state is restored afterwards so later drawing is unscaled.
             GraphicsState gs = e.Graphics.Save();
-            Matrix mat = new Matrix();
+            using Matrix mat = new Matrix();
             mat.Scale(_zoom, _zoom);
             e.Graphics.Transform = mat;
             e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;

@@ -252,9 +252,11 @@ namespace Canvas2D {
             if (matrix != null) {
                 // Leaving advanced mode fails while the world transform isn't identity, so the
                 // transform is reset first.
-                Transform xForm = Transform.CreateByMatrix(new Matrix());
+                matrix.Reset();
+                Transform xForm = Transform.CreateByMatrix(matrix);
                 SetWorldTransform(hdc, ref xForm);
                 SetGraphicsMode(hdc, GraphicsMode.GmCompatible);
+                matrix.Dispose();
             }
             // The objects are deselected before DeleteObject, since GDI objects still selected
             // into a DC should not be deleted.

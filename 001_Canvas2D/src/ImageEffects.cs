@@ -501,6 +501,7 @@ namespace Canvas2D
                     graphics.Clear(_effectImageBackColor);
                     graphics.DrawImage(image, new Point(0, 0));
                 }
+                image.Dispose();
             }
         }
     }

@@ -24,9 +24,9 @@ namespace Canvas2D.Effect {
 					var region = Utilities.GetRegion(Rectangle.Empty);
 					// Tooth counts are rounded and the step is stretched so whole teeth span each
 					// side. Width 100 with size 12 gives 100/24 ≈ 4.17, so 4 teeth and a half-step
-					// of 100/4/2 = 12.5.
-					int nTriangleX = (int)Math.Round(bmpRect.Width / (2f * size));
-					int nTriangleY = (int)Math.Round(bmpRect.Height / (2f * size));
+					// of 100/4/2 = 12.5. A side shorter than a tooth still gets one.
+					int nTriangleX = Math.Max(1, (int)Math.Round(bmpRect.Width / (2f * size)));
+					int nTriangleY = Math.Max(1, (int)Math.Round(bmpRect.Height / (2f * size)));
 					float incSizeX = (float)bmpRect.Width / nTriangleX / 2;
 					float incSizeY = (float)bmpRect.Height / nTriangleY / 2;
 

@@ -49,7 +49,7 @@ namespace Canvas2D.Object
                 double ra = (rect.Width + rect.Height) / 4f;
 
                 // 枠パス
-                GraphicsPath gpath = new GraphicsPath();
+                using GraphicsPath gpath = new GraphicsPath();
                 gpath.AddEllipse(GetObjectRect());
 
                 // テキスト矩形枠用の斜め座標増分で変化する座標

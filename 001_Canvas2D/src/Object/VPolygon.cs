@@ -153,6 +153,7 @@ namespace Canvas2D.Object {
 			if (Canvas.Action != Canvas.Actions.AddObjectCP) {
 				var path = PoolPath.Extract();
 				int ix = UpdatePath(ref path, true, scrLoc);
+				path.Dispose();
 				if (ix != -1) {
 					_isCurves.SetValue(ix, !IsCurve(ix));
 					RebuildPath();
